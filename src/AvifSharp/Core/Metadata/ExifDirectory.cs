@@ -1,0 +1,14 @@
+namespace AvifSharp.Core.Metadata
+{
+    /// <summary>
+    /// Which EXIF directory a tag belongs to.
+    /// </summary>
+    public enum ExifDirectory
+    {
+        Image,
+        Photo,
+        Gps,
+        Interoperability,
+        Thumbnail
+    }
+}

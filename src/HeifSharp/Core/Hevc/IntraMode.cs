@@ -1,0 +1,37 @@
+namespace HeifSharp.Core.Hevc
+{
+    /// <summary>
+    /// Prediction direction numbers. Modes 2 to 34 are the 33 angular directions, of which only
+    /// the horizontal and vertical ones have dedicated cases in the prediction sample process.
+    /// </summary>
+    internal static class IntraMode
+    {
+        /// <summary>
+        /// These fields are never assigned in this class, so they read as zero unless set somewhere
+        /// else.
+        /// </summary>
+        public static int Planar;
+        public static int Dc;
+        public static int Horizontal;
+        public static int Vertical;
+        public static int AngularFirst;
+        public static int AngularLast;
+
+        /// <summary>
+        /// Table 8-2: for 4:2:2 the mode coded in the syntax and the direction used for
+        /// prediction differ, because a chroma block there is twice as tall as it is wide.
+        /// </summary>
+        private static readonly byte[] Chroma422 =
+        {
+            0, 1, 2, 2, 2, 2, 3, 5, 7, 8, 10, 12, 13, 15, 17, 18, 19,
+            20, 21, 22, 23, 23, 24, 24, 25, 25, 26, 27, 27, 28, 28, 29, 29, 30, 31
+        };
+
+        public static int ForChromaFormat(int mode, int chromaFormatIdc)
+        {
+            // The table is indexed by mode 0 to 34 and applies only to 4:2:2; other formats pass
+            // the mode through.
+            return chromaFormatIdc == 2 ? Chroma422[mode] : mode;
+        }
+    }
+}

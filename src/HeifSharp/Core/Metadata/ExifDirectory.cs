@@ -1,0 +1,11 @@
+namespace HeifSharp.Core.Metadata
+{
+    public enum ExifDirectory
+    {
+        Image,
+        Photo,
+        Gps,
+        Interoperability,
+        Thumbnail
+    }
+}
