@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
 using System.Text;
+using Evvevia.Imaging.Metadata;
 using WebPSharp.Core.Container;
 using WebPSharp.Core.Icc;
 using WebPSharp.Core.Imaging;
@@ -110,6 +111,10 @@ namespace WebPSharp.Core
             catch (ArgumentException)
             {
                 // GDI+ rejects some property ids / types; metadata is best-effort.
+            }
+            catch (NotSupportedException)
+            {
+                // libgdiplus (Mono) rejects property items on bitmaps it did not load.
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Evvevia.Imaging.Metadata;
 
 namespace WebPSharp.Core.Metadata
 {
@@ -118,7 +119,7 @@ namespace WebPSharp.Core.Metadata
 						// followed.
 						subDirectories.Add(new KeyValuePair<ExifDirectory, long>(
 							id == 0x8825 ? ExifDirectory.Gps :
-							id == 0x8769 ? ExifDirectory.Exif : ExifDirectory.Interop,
+							id == 0x8769 ? ExifDirectory.Photo : ExifDirectory.Interoperability,
 							r.ReadUInt32(entry + 8)));
 						break;
 				}
