@@ -20,7 +20,7 @@ namespace WebPSharp.Core.Lossless
         /// <summary>
         /// The 120 short distance codes: (dy &lt;&lt; 4) | (8 - dx) of the pixel they point to.
         /// </summary>
-        private static readonly byte[] DistanceMap =
+        internal static readonly byte[] DistanceMap =
         {
             0x18, 0x07, 0x17, 0x19, 0x28, 0x06, 0x27, 0x29, 0x16, 0x1a, 0x26, 0x2a,
             0x38, 0x05, 0x37, 0x39, 0x15, 0x1b, 0x36, 0x3a, 0x25, 0x2b, 0x48, 0x04,
