@@ -17,7 +17,21 @@ namespace Evvevia
 
         private void InitializeComponent()
         {
-            this.lstPhotos = new System.Windows.Forms.ListBox();
+            this.lstPhotos = new Evvevia.Windows.Forms.OriginalImageListView.ImageListView();
+            this.pnlOptions = new System.Windows.Forms.Panel();
+            this.chkSameAsOriginal = new System.Windows.Forms.CheckBox();
+            this.lblDestination = new System.Windows.Forms.Label();
+            this.txtDestination = new System.Windows.Forms.TextBox();
+            this.btnBrowse = new System.Windows.Forms.Button();
+            this.lblFormat = new System.Windows.Forms.Label();
+            this.cboFormat = new System.Windows.Forms.ComboBox();
+            this.lblOverwrite = new System.Windows.Forms.Label();
+            this.cboOverwrite = new System.Windows.Forms.ComboBox();
+            this.lblPercent = new System.Windows.Forms.Label();
+            this.updPercent = new System.Windows.Forms.NumericUpDown();
+            this.btnStart = new System.Windows.Forms.Button();
+            this.pnlOptions.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.updPercent)).BeginInit();
             this.SuspendLayout();
             // 
             // lstPhotos
@@ -26,19 +40,164 @@ namespace Evvevia
             this.lstPhotos.Name = "lstPhotos";
             this.lstPhotos.TabIndex = 0;
             // 
+            // pnlOptions
+            // 
+            this.pnlOptions.Controls.Add(this.chkSameAsOriginal);
+            this.pnlOptions.Controls.Add(this.lblDestination);
+            this.pnlOptions.Controls.Add(this.txtDestination);
+            this.pnlOptions.Controls.Add(this.btnBrowse);
+            this.pnlOptions.Controls.Add(this.lblFormat);
+            this.pnlOptions.Controls.Add(this.cboFormat);
+            this.pnlOptions.Controls.Add(this.lblOverwrite);
+            this.pnlOptions.Controls.Add(this.cboOverwrite);
+            this.pnlOptions.Controls.Add(this.lblPercent);
+            this.pnlOptions.Controls.Add(this.updPercent);
+            this.pnlOptions.Controls.Add(this.btnStart);
+            this.pnlOptions.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.pnlOptions.Name = "pnlOptions";
+            this.pnlOptions.Size = new System.Drawing.Size(720, 112);
+            this.pnlOptions.TabIndex = 1;
+            // 
+            // lblDestination
+            // 
+            this.lblDestination.Location = new System.Drawing.Point(8, 12);
+            this.lblDestination.Name = "lblDestination";
+            this.lblDestination.Size = new System.Drawing.Size(110, 20);
+            this.lblDestination.Text = "Destination folder:";
+            // 
+            // txtDestination
+            // 
+            this.txtDestination.Location = new System.Drawing.Point(120, 9);
+            this.txtDestination.Name = "txtDestination";
+            this.txtDestination.Size = new System.Drawing.Size(330, 20);
+            this.txtDestination.TabIndex = 1;
+            // 
+            // btnBrowse
+            // 
+            this.btnBrowse.Location = new System.Drawing.Point(456, 8);
+            this.btnBrowse.Name = "btnBrowse";
+            this.btnBrowse.Size = new System.Drawing.Size(32, 22);
+            this.btnBrowse.TabIndex = 2;
+            this.btnBrowse.Text = "...";
+            // 
+            // chkSameAsOriginal
+            // 
+            this.chkSameAsOriginal.Location = new System.Drawing.Point(120, 34);
+            this.chkSameAsOriginal.Name = "chkSameAsOriginal";
+            this.chkSameAsOriginal.Size = new System.Drawing.Size(330, 20);
+            this.chkSameAsOriginal.TabIndex = 3;
+            this.chkSameAsOriginal.Text = "Save into the folder of each original";
+            // 
+            // lblFormat
+            // 
+            this.lblFormat.Location = new System.Drawing.Point(8, 62);
+            this.lblFormat.Name = "lblFormat";
+            this.lblFormat.Size = new System.Drawing.Size(110, 20);
+            this.lblFormat.Text = "Output format:";
+            // 
+            // cboFormat
+            // 
+            this.cboFormat.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboFormat.Items.AddRange(new object[] {
+            "Same as original",
+            "BMP",
+            "JPEG",
+            "GIF",
+            "PNG",
+            "TIFF",
+            "Targa"});
+            this.cboFormat.Location = new System.Drawing.Point(120, 59);
+            this.cboFormat.Name = "cboFormat";
+            this.cboFormat.Size = new System.Drawing.Size(140, 21);
+            this.cboFormat.TabIndex = 4;
+            // 
+            // lblOverwrite
+            // 
+            this.lblOverwrite.Location = new System.Drawing.Point(270, 62);
+            this.lblOverwrite.Name = "lblOverwrite";
+            this.lblOverwrite.Size = new System.Drawing.Size(90, 20);
+            this.lblOverwrite.Text = "If a file exists:";
+            // 
+            // cboOverwrite
+            // 
+            this.cboOverwrite.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboOverwrite.Items.AddRange(new object[] {
+            "Ask",
+            "Overwrite",
+            "Skip",
+            "Rename"});
+            this.cboOverwrite.Location = new System.Drawing.Point(360, 59);
+            this.cboOverwrite.Name = "cboOverwrite";
+            this.cboOverwrite.Size = new System.Drawing.Size(128, 21);
+            this.cboOverwrite.TabIndex = 5;
+            // 
+            // lblPercent
+            // 
+            this.lblPercent.Location = new System.Drawing.Point(8, 88);
+            this.lblPercent.Name = "lblPercent";
+            this.lblPercent.Size = new System.Drawing.Size(110, 20);
+            this.lblPercent.Text = "Resize to (%):";
+            // 
+            // updPercent
+            // 
+            this.updPercent.Location = new System.Drawing.Point(120, 86);
+            this.updPercent.Maximum = new decimal(new int[] {
+            1000,
+            0,
+            0,
+            0});
+            this.updPercent.Minimum = new decimal(new int[] {
+            1,
+            0,
+            0,
+            0});
+            this.updPercent.Name = "updPercent";
+            this.updPercent.Size = new System.Drawing.Size(80, 20);
+            this.updPercent.TabIndex = 6;
+            this.updPercent.Value = new decimal(new int[] {
+            50,
+            0,
+            0,
+            0});
+            // 
+            // btnStart
+            // 
+            this.btnStart.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnStart.Location = new System.Drawing.Point(600, 72);
+            this.btnStart.Name = "btnStart";
+            this.btnStart.Size = new System.Drawing.Size(108, 32);
+            this.btnStart.TabIndex = 7;
+            this.btnStart.Text = "Start";
+            // 
             // frmMain
             // 
-            this.ClientSize = new System.Drawing.Size(640, 420);
+            this.ClientSize = new System.Drawing.Size(720, 440);
             this.Controls.Add(this.lstPhotos);
+            this.Controls.Add(this.pnlOptions);
             this.Name = "frmMain";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Evvevia";
+            this.pnlOptions.ResumeLayout(false);
+            this.pnlOptions.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.updPercent)).EndInit();
             this.ResumeLayout(false);
 
         }
 
         #endregion
 
-        internal System.Windows.Forms.ListBox lstPhotos;
+        internal Evvevia.Windows.Forms.OriginalImageListView.ImageListView lstPhotos;
+        private System.Windows.Forms.Panel pnlOptions;
+        internal System.Windows.Forms.CheckBox chkSameAsOriginal;
+        private System.Windows.Forms.Label lblDestination;
+        internal System.Windows.Forms.TextBox txtDestination;
+        private System.Windows.Forms.Button btnBrowse;
+        private System.Windows.Forms.Label lblFormat;
+        internal System.Windows.Forms.ComboBox cboFormat;
+        private System.Windows.Forms.Label lblOverwrite;
+        internal System.Windows.Forms.ComboBox cboOverwrite;
+        private System.Windows.Forms.Label lblPercent;
+        internal System.Windows.Forms.NumericUpDown updPercent;
+        internal System.Windows.Forms.Button btnStart;
     }
 }

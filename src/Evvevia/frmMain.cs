@@ -1,9 +1,11 @@
+using System;
 using System.IO;
 using System.Windows.Forms;
+using Evvevia.Imaging;
 
 namespace Evvevia
 {
-	/// <summary>The main window: the photos to process.</summary>
+	/// <summary>The main window: the photos to process, the destination, the format, what to do with existing files, the resize, and Start.</summary>
 	public partial class frmMain : Form
 	{
 		public frmMain(string[] files)
@@ -13,6 +15,83 @@ namespace Evvevia
 			{
 				foreach (string file in files)
 					lstPhotos.Items.Add(Path.GetFullPath(file));
+			}
+			cboFormat.SelectedIndex = (int)OutputFormat.SameAsOrignal;
+			cboOverwrite.SelectedIndex = (int)OverwritePolicy.Askuser;
+			chkSameAsOriginal.CheckedChanged += delegate { txtDestination.Enabled = btnBrowse.Enabled = !chkSameAsOriginal.Checked; };
+			btnBrowse.Click += new EventHandler(btnBrowse_Click);
+			btnStart.Click += new EventHandler(btnStart_Click);
+		}
+
+		private void btnBrowse_Click(object sender, EventArgs e)
+		{
+			using (FolderBrowserDialog dialog = new FolderBrowserDialog())
+			{
+				dialog.SelectedPath = txtDestination.Text;
+				if (dialog.ShowDialog(this) == DialogResult.OK) txtDestination.Text = dialog.SelectedPath;
+			}
+		}
+
+		/// <summary>The settings of the run that Start begins, from the window's controls.</summary>
+		internal ProcessSettings CreateProcessSettings()
+		{
+			return new ProcessSettings
+			{
+				Photos = lstPhotos.Items,
+				DestinationType = FileOutputDestinationType.Folder,
+				DestinationFolder = txtDestination.Text,
+				DestinationFolderSameAsOriginal = chkSameAsOriginal.Checked,
+				OutputFormat = (OutputFormat)cboFormat.SelectedIndex,
+				ResizeSettings = new ResizeSettings
+				{
+					MeasurementType = ResizeMeasurement.Percentage,
+					PercentWidth = (int)updPercent.Value,
+					PercentHeight = (int)updPercent.Value
+				}
+			};
+		}
+
+		/// <summary>The progress and results dialog for settings, with its texts and options set.</summary>
+		internal frmRestore CreateProgressForm(ProcessSettings settings)
+		{
+			frmRestore frm = new frmRestore();
+			frm.Text = Text;
+			frm.ResizingResString = "Processing";
+			frm.FinishedResString = "Finished";
+			frm.Processed1ImageSuccessfully = "1 image processed successfully.";
+			frm.ProcessedMultipleImagesSuccessfully = "{0} images processed successfully.";
+			frm.Processed1ImageSkipped = "The image was not processed.";
+			frm.ProcessedMultipleImagesSkipped = "{1} of {0} images were not processed.";
+			frm.ThereWereProcessingErrors = "There were processing errors: see the details.";
+			frm.OverwriteFormTitleResString = "The file exists";
+			frm.OverwriteFormMainPromptResString = "The file \"{0}\" already exists.";
+			frm.OverwriteFormOverwriteActionResString = "Overwrite";
+			frm.OverwriteFormOverwriteExplanationResString = "Replace the existing file.";
+			frm.OverwriteFormSkipActionResString = "Skip";
+			frm.OverwriteFormSkipExplanationResString = "Keep the existing file; this photo is not written.";
+			frm.OverwriteFormRenameActionResString = "Rename";
+			frm.OverwriteFormRenameExplanationResString = "Write under a free name, such as \"photo (2).jpg\".";
+			frm.OverwriteFormApplyToAllResString = "Do the same for every file that exists";
+			frm.SkippedByUserResString = "Skipped: the file exists";
+			frm.OverwritePolicyToApply = (OverwritePolicy)cboOverwrite.SelectedIndex;
+			frm.AutoRotateForThumbnails = true;
+			frm.UseWICForThumbnails = false;
+			frm.ownerForm = this;
+			frm._operationSettings = settings;
+			return frm;
+		}
+
+		private void btnStart_Click(object sender, EventArgs e)
+		{
+			if (lstPhotos.Items.Count == 0) return;
+			if (!chkSameAsOriginal.Checked && String.IsNullOrEmpty(txtDestination.Text))
+			{
+				MessageBox.Show(this, "Choose a destination folder.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+				return;
+			}
+			using (frmRestore frm = CreateProgressForm(CreateProcessSettings()))
+			{
+				frm.ShowDialog(this);
 			}
 		}
 	}

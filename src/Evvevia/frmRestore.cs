@@ -10,6 +10,7 @@ using Evvevia.Lib;
 using Evvevia.Lib.Zip;
 using Evvevia.Third_Party_controls.Windows7ProgressBar;
 using Evvevia.Windows.Forms;
+using Evvevia.Windows.Forms.OriginalImageListView;
 namespace Evvevia
 {
     public partial class frmRestore : Form
@@ -102,6 +103,7 @@ namespace Evvevia
         /// <summary>
         /// Starts a run with the given settings. RunWorkerAsync throws InvalidOperationException if
         /// the worker is already busy, so this must not be called while a run is in progress.
+        /// Before the form is shown it only stores the settings, and Shown starts the run.
         /// </summary>
         public void StartOperations(ProcessSettings operationSettings)
         {
@@ -125,7 +127,7 @@ namespace Evvevia
             ShowDetails(false);
             lvwDetails.Items.Clear();
 
-            bkgResizeWorker.RunWorkerAsync();
+            if (Visible) bkgResizeWorker.RunWorkerAsync();
 
         }
 
@@ -353,7 +355,7 @@ namespace Evvevia
                     _operationSettings.DestinationFolder = sSaveToFolder;
                 }
             }
-            foreach (OriginalImageListView.ImageListViewItem imgListItem in _operationSettings.Photos)
+            foreach (ImageListViewItem imgListItem in _operationSettings.Photos)
             {
                 if (bkgResizeWorker.CancellationPending)
                 {
@@ -410,6 +412,8 @@ namespace Evvevia
 
                     // nPhotoIndex + 1 gives Processor a 1-based position, e.g. photo 3 of 10.
                     ImageResult imgResult = Processor.ApplyProcessing(imgListItem.FileName, imgListItem.Dimensions, _operationSettings, imgListItem.Resolution, imgListItem.FileSize, nPhotoIndex + 1, _operationSettings.Photos.Count, imgListItem, true);
+                    // An "apply to all" answer in the overwrite dialog holds for the photos after this one.
+                    this.OverwritePolicyToApply = Processor.OverwritePolicyToApplyToAll;
                     // SuccessfulStr and FailStr are set on every result. The "Failed: " prefix is
                     // applied to every non-skipped result, but the details list shows FailStr only
                     // for skipped or failed rows.
@@ -615,8 +619,9 @@ namespace Evvevia
                 else
                 {
                     // With errors, the skipped-format string is filled with the photo count and
-                    // the error count, e.g. 5 photos with 2 errors gives {0}=5 and {1}=2.
-                    lblResult.Text = String.Format(this.ProcessedMultipleImagesSkipped, _operationSettings.Photos.Count, nNumberProcessingErrors) + Environment.NewLine + this.ThereWereProcessingErrors;
+                    // the count of photos not written, errors and skips together, e.g. 5 photos
+                    // with 2 errors and 1 skip gives {0}=5 and {1}=3.
+                    lblResult.Text = String.Format(this.ProcessedMultipleImagesSkipped, _operationSettings.Photos.Count, nNumberProcessingErrors + nNumberSkippeed) + Environment.NewLine + this.ThereWereProcessingErrors;
                 }
                 lblResult.ForeColor = Color.Red;
             }

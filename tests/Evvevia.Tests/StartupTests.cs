@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Evvevia.Tests
 {
+	[Collection("WinForms")]
 	public class StartupTests
 	{
 		// The program's own start, with the main window closed as soon as it shows.
@@ -30,7 +31,7 @@ namespace Evvevia.Tests
 
 			startup.Run(files);
 
-			Assert.Equal(files, startup.Main.lstPhotos.Items.Cast<string>());
+			Assert.Equal(files, startup.Main.lstPhotos.Items.Select(item => item.FileName));
 			Assert.True(startup.Main.IsDisposed);
 		}
 	}

@@ -11,7 +11,7 @@ namespace Evvevia.Imaging
     /// are the defaults for any attribute missing from a settings file.
     /// </summary>
     [Serializable()]
-    public class CombinedCropAndResizeSettings
+    public class ResizeSettings
     {
         //Resize
         [XmlAttribute("resizemode")]
