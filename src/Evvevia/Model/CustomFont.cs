@@ -104,8 +104,9 @@ namespace Evvevia.Model
 		}
 
 		/// <summary>
-		/// False when the FontFamily constructor rejects the name or the style is unavailable. The
-		/// family is disposed after the check.
+		/// False when the FontFamily constructor rejects the name, gives another family in its
+		/// place (as libgdiplus does), or the style is unavailable. The family is disposed after
+		/// the check.
 		/// </summary>
 		private bool DoesFontExist(string fontFamilyName, FontStyle fontStyle)
 		{
@@ -113,7 +114,8 @@ namespace Evvevia.Model
 			{
 				using (var f = new FontFamily(fontFamilyName))
 				{
-					return f.IsStyleAvailable(fontStyle);
+					return (string.Equals(f.Name, fontFamilyName, StringComparison.OrdinalIgnoreCase) || string.Equals(f.GetName(0), fontFamilyName, StringComparison.OrdinalIgnoreCase))
+						&& f.IsStyleAvailable(fontStyle);
 				}
 			}
 			catch (ArgumentException)

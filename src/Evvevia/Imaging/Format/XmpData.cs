@@ -12,9 +12,9 @@ namespace Evvevia.Imaging.Format
     public partial class XmpData
     {
         // Format identification
-        private static ushort JpegApp1Marker;
-        private static ushort JpegSosMarker;
-        private static ushort JpegSoiMarker;
+        private static ushort JpegApp1Marker = 0xFFE1;
+        private static ushort JpegSosMarker = 0xFFDA;
+        private static ushort JpegSoiMarker = 0xFFD8;
         /// <summary>
         /// The trailing null byte is part of the bytes to match, so the signature length includes
         /// it.
@@ -22,10 +22,10 @@ namespace Evvevia.Imaging.Format
         private static readonly byte[] JpegXmpSignature = Encoding.ASCII.GetBytes("http://ns.adobe.com/xap/1.0/\0");
         private static readonly byte[] JpegExifSignature = { 0x45, 0x78, 0x69, 0x66, 0x00, 0x00 }; // "Exif\0\0"
         
-        private static uint PngHeaderPart1;
-        private static uint PngHeaderPart2;
-        private static uint PngItxtChunk;
-        private static uint PngIendChunk;
+        private static uint PngHeaderPart1 = 0x89504E47;
+        private static uint PngHeaderPart2 = 0x0D0A1A0A;
+        private static uint PngItxtChunk = 0x69545874; // "iTXt"
+        private static uint PngIendChunk = 0x49454E44; // "IEND"
         /// <summary>
         /// The trailing null bytes are part of the bytes to match and count toward the signature
         /// length.
@@ -82,6 +82,7 @@ namespace Evvevia.Imaging.Format
             using (FileStream stream = File.OpenRead(filePath))
             {
                 _xmpData = ReadXmpFromStream(stream);
+                LoadFromBytes(_xmpData);
             }
         }
 
@@ -124,19 +125,19 @@ namespace Evvevia.Imaging.Format
             {
                 // Handle XMP packet wrapper if present
                 xmpString = xmpString.Trim();
-                if (xmpString.StartsWith("<!-- <?xpacket begin="))
+                if (xmpString.StartsWith("<?xpacket begin="))
                 {
-                    int endIndex = xmpString.IndexOf("end=\"w\"?>") + 10;
-                    if (endIndex > 10)
+                    int endIndex = xmpString.IndexOf("?>") + 2;
+                    if (endIndex > 1)
                     {
                         xmpString = xmpString.Substring(endIndex).Trim();
                     }
                 }
 
-                int packetEndIndex = xmpString.IndexOf("<?xpacket end=\"w\"?>");
+                int packetEndIndex = xmpString.IndexOf("<?xpacket end=");
                 if (packetEndIndex > 0)
                 {
-                    xmpString = xmpString.Substring(packetEndIndex).Trim();
+                    xmpString = xmpString.Substring(0, packetEndIndex).Trim();
                 }
 
                 // The document field is replaced before parsing, so if LoadXml throws, the

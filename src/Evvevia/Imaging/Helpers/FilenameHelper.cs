@@ -79,7 +79,8 @@ namespace Evvevia.Imaging.Helpers
 
         /// <summary>
         /// Same expansion as ReplaceArgs, plus {IC} and the photo metadata tokens. Each metadata
-        /// pattern is the token name followed by an optional ":format" made of word characters.
+        /// token is the token name followed by an optional ":format" made of word characters, in
+        /// braces, e.g. {CAMERAMAKE} or {DATETAKEN:yyyyMMdd}.
         /// </summary>
         public static string ReplaceArgsEx(string Text, string OriginalFilename, int nIndex, int NewWidth, int NewHeight,
                                            int PercentWidth, int PercentHeight, int ImageCount, PhotoItem photo)
@@ -279,25 +280,26 @@ namespace Evvevia.Imaging.Helpers
         /// </summary>
         private static String MatchAndReplacePattern(String inputText, string pattern, PhotoItem photo)
         {
-            //Match for Token pattern AND Optional Formatting
-            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(inputText, pattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            //Match for Token pattern AND Optional Formatting, in braces like every other mask token
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(inputText, @"\{" + pattern + @"\}", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
             {
                 // Only date tokens take a format. For other tokens, the text after the colon is
                 // passed on as empty.
                 if (m.Success)
                 {
-                    var patternToken = m.Groups["TOKEN"].Value.ToLower();
+                    // Group 1 is the token with its ":format", group 2 the ":format", group 3 the format.
+                    var patternToken = m.Groups[1].Value.Substring(0, m.Groups[1].Length - m.Groups[2].Length).ToLower();
                     //if token is a date, look for formatting rule
                     if (patternToken == photoItem.CREATIONDATE ||
                         patternToken == photoItem.DATEMODIFIED ||
                         patternToken == photoItem.DATETAKEN)
                     {
-                        var dateFormatString = m.Groups["FORMAT"].Value;
-                        inputText = inputText.Replace(m.Groups["RULE"].Value, getFormattedTextForPattern(m.Groups["PATTERN"].Value, photo, dateFormatString));
+                        var dateFormatString = m.Groups[3].Value;
+                        inputText = inputText.Replace(m.Value, getFormattedTextForPattern(patternToken, photo, dateFormatString));
                     }
                     else
                     {
-                        inputText = inputText.Replace(m.Groups["RULE"].Value, getFormattedTextForPattern(m.Groups["PATTERN"].Value, photo, ""));
+                        inputText = inputText.Replace(m.Value, getFormattedTextForPattern(patternToken, photo, ""));
                     }
                 }
             }
