@@ -57,7 +57,7 @@ namespace Evvevia.Lib
             if (Percentage <= 0)
                 return message;
 
-            string discountText = string.Format("%d%% discount", Percentage);
+            string discountText = string.Format("{0}% discount", Percentage);
 
             if (message.Length == 0)
                 return discountText;
@@ -81,7 +81,7 @@ namespace Evvevia.Lib
             if (!EndDate.HasValue)
                 return string.Empty;
 
-            return string.Format("The {0} discount ends on {1}.", EndDate.Value, LanguageSettings.LoadLangString(LanguageIDs.DlgCustomScaleDropdownList, null));
+            return string.Format("The {0}% discount ends on {1:D}.", Percentage, EndDate.Value);
         }
     }
 }
