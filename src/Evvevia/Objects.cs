@@ -4,9 +4,10 @@ using System.Drawing.Imaging;
 namespace Evvevia
 {
     /// <summary>
-    /// SameAsOrignal keeps each image's input format.
+    /// SameAsOrignal keeps each image's input format; the formats after Targa are reached only
+    /// that way.
     /// </summary>
-    public enum OutputFormat { SameAsOrignal, Bitmap, JPEG, Gif, PNG, Tif, Targa };
+    public enum OutputFormat { SameAsOrignal, Bitmap, JPEG, Gif, PNG, Tif, Targa, WebP };
     /// <summary>
     /// Choices for when an output file already exists.
     /// </summary>

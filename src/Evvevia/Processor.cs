@@ -8,6 +8,7 @@ using Evvevia.Imaging;
 using Evvevia.Imaging.Format;
 using Evvevia.Lib;
 using Evvevia.Windows.Forms.OriginalImageListView;
+using WebPSharp.Core;
 
 namespace Evvevia
 {
@@ -126,6 +127,10 @@ namespace Evvevia
         internal static Bitmap LoadImage(string fileName)
         {
             byte[] data = File.ReadAllBytes(fileName);
+            if (HasSignature(data, 0, "RIFF") && HasSignature(data, 8, "WEBP"))
+            {
+                return WebPBitmap.Load(fileName);
+            }
             // Only data with a signature of its formats goes to System.Drawing: libgdiplus (Mono)
             // misreads some data that is no image at all.
             if (IsSystemDrawingFormat(data))
@@ -143,6 +148,16 @@ namespace Evvevia
             throw new InvalidDataException(String.Format("{0} is not an image that can be read.", Path.GetFileName(fileName)));
         }
 
+        private static bool HasSignature(byte[] d, int offset, string signature)
+        {
+            if (d.Length < offset + signature.Length) return false;
+            for (int i = 0; i < signature.Length; i++)
+            {
+                if (d[offset + i] != signature[i]) return false;
+            }
+            return true;
+        }
+
         private static bool IsSystemDrawingFormat(byte[] d)
         {
             return d.Length >= 8
@@ -156,7 +171,7 @@ namespace Evvevia
 
         /// <summary>
         /// Writes an image. This is the one place a writer for a format plugs in: System.Drawing
-        /// for BMP, JPEG, GIF, PNG and TIFF, TargaFormat for Targa.
+        /// for BMP, JPEG, GIF, PNG and TIFF, TargaFormat for Targa, WebPEncoder for WebP.
         /// </summary>
         internal static void SaveImage(Bitmap image, Stream stream, OutputFormat format)
         {
@@ -167,8 +182,14 @@ namespace Evvevia
                 case OutputFormat.Gif: image.Save(stream, ImageFormat.Gif); break;
                 case OutputFormat.Tif: image.Save(stream, ImageFormat.Tiff); break;
                 case OutputFormat.Targa: TargaFormat.Save(stream, image); break;
+                case OutputFormat.WebP: Write(stream, WebPEncoder.Encode(image)); break;
                 default: image.Save(stream, ImageFormat.Png); break;
             }
+        }
+
+        private static void Write(Stream stream, byte[] data)
+        {
+            stream.Write(data, 0, data.Length);
         }
 
         /// <summary>
@@ -185,6 +206,7 @@ namespace Evvevia
                 case ".png": return OutputFormat.PNG;
                 case ".tif": case ".tiff": return OutputFormat.Tif;
                 case ".tga": return OutputFormat.Targa;
+                case ".webp": return OutputFormat.WebP;
                 default: return OutputFormat.SameAsOrignal;
             }
         }
@@ -198,6 +220,7 @@ namespace Evvevia
                 case OutputFormat.Gif: return ".gif";
                 case OutputFormat.Tif: return ".tif";
                 case OutputFormat.Targa: return ".tga";
+                case OutputFormat.WebP: return ".webp";
                 default: return ".png";
             }
         }

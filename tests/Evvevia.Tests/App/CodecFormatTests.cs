@@ -1,0 +1,57 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Evvevia.Imaging;
+using WebPSharp.Core;
+using Xunit;
+using static Evvevia.Tests.App.AppTestSupport;
+
+namespace Evvevia.Tests.App
+{
+	/// <summary>
+	/// Photos in the codecs' formats go through the processing job like any other, and with the
+	/// output format that keeps the input's format they are written back in their own format.
+	/// </summary>
+	[Collection("WinForms")]
+	public class CodecFormatTests : IDisposable
+	{
+		private readonly string folder = NewFolder();
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
+		private Size ProcessAtHalfSize(string photo)
+		{
+			ProcessSettings settings = new ProcessSettings
+			{
+				DestinationFolder = Path.Combine(folder, "out"),
+				OutputFormat = OutputFormat.SameAsOrignal,
+				ResizeSettings = new ResizeSettings { MeasurementType = ResizeMeasurement.Percentage, PercentWidth = 50, PercentHeight = 50 }
+			};
+			Processor.OverwritePolicyToApplyToAll = OverwritePolicy.Overwrite;
+			Processor.ApplyProcessing(photo, Size.Empty, settings, SizeF.Empty, new FileInfo(photo).Length, 1, 1, null, false);
+			OperationResult result = Processor.LastPhotoOperationResult;
+			Assert.True(result.IsSuccessful, result.FailStr);
+			Assert.Equal(Path.Combine(folder, "out", Path.GetFileName(photo)), result.NewFileName);
+			return result.NewSize;
+		}
+
+		[Fact]
+		public void WebPPhoto_IsResizedAndWrittenBackAsWebP()
+		{
+			string photo = Path.Combine(folder, "photo.webp");
+			using (Bitmap source = new Bitmap(WritePhoto(folder, "photo.png", 40, 20, ImageFormat.Png)))
+			{
+				WebPEncoder.Save(source, photo);
+			}
+
+			Assert.Equal(new Size(20, 10), ProcessAtHalfSize(photo));
+			WebPImage written = WebPDecoder.Decode(Path.Combine(folder, "out", "photo.webp"));
+			Assert.Equal(20, written.Width);
+			Assert.Equal(10, written.Height);
+		}
+	}
+}
