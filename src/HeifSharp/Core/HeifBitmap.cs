@@ -189,6 +189,11 @@ namespace HeifSharp.Core
                     catch (ArgumentException)
                     {
                     }
+                    catch (NotSupportedException)
+                    {
+                        // libgdiplus (Mono) keeps no property items on a bitmap made in memory.
+                        break;
+                    }
                 }
             }
 
@@ -201,6 +206,9 @@ namespace HeifSharp.Core
                     bitmap.SetPropertyItem(ExifPropertyItems.Create(700, 1, metadata.XmpData));
                 }
                 catch (ArgumentException)
+                {
+                }
+                catch (NotSupportedException)
                 {
                 }
             }

@@ -486,7 +486,8 @@ namespace HeifSharp.Core.Container {
     public bool IsAlphaPremultiplied(HeifItem alphaItem) {
       if (alphaItem == null) return false;
       foreach (ItemReference reference in References) {
-        if (reference.Type == "prem" && reference.FromItemId == alphaItem.Id) return true;
+        // 'prem' points from the colour image to its alpha image.
+        if (reference.Type == "prem" && Contains(reference.ToItemIds, alphaItem.Id)) return true;
       }
       return false;
     }

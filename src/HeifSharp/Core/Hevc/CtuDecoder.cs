@@ -824,8 +824,9 @@ namespace HeifSharp.Core.Hevc
 
         private void ApplyQp(int x, int y, int size)
         {
-            // The modulus wraps the sum back into 0 to 51 in either direction.
-            _currentQpY = ((_predictedQpY + _cuQpDelta + 52) % 52 + 52) % 52;
+            // The modulus wraps the sum back into -QpBdOffsetY to 51 (equation 8-283).
+            int offset = _sps.QpBdOffsetY;
+            _currentQpY = ((_predictedQpY + _cuQpDelta + 52 + 2 * offset) % (52 + offset)) - offset;
             SetQp(x, y, size, _currentQpY);
             _previousQpY = _currentQpY;
         }

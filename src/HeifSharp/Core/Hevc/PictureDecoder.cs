@@ -134,7 +134,7 @@ namespace HeifSharp.Core.Hevc
                     if (_pps.EntropyCodingSyncEnabled && ctbX == 0 && twoAhead != null
                         && _availability.IsAvailable(0,
                             ctbY << _sps.Log2CtbSizeY,
-                            Math.Min(1, widthInCtbs - 1) << _sps.Log2CtbSizeY,
+                            1 << _sps.Log2CtbSizeY,
                             (ctbY - 1) << _sps.Log2CtbSizeY))
                     {
                         decoder.RestoreContexts(twoAhead);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Evvevia.Imaging.Metadata;
 
 namespace HeifSharp.Core.Metadata
 {
@@ -121,7 +122,7 @@ namespace HeifSharp.Core.Metadata
                 if (id == 0x8769 || id == 0x8825 || id == 0xA005)
                 {
                     long pointer = r.ReadUInt32(entryPosition + 8);
-                    var subDirectory = id == 0x8769 ? ExifDirectory.Exif :
+                    var subDirectory = id == 0x8769 ? ExifDirectory.Photo :
                         id == 0x8825 ? ExifDirectory.Gps : ExifDirectory.Interoperability;
                     pending.Add(new KeyValuePair<ExifDirectory, long>(subDirectory, pointer));
                 }

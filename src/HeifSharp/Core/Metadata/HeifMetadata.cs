@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Evvevia.Imaging.Metadata;
 
 namespace HeifSharp.Core.Metadata
 {
@@ -112,7 +113,7 @@ namespace HeifSharp.Core.Metadata
         }
 
         /// <summary>
-        /// The raw EXIF data, 4 bytes of offset followed by a TIFF structure. <c>null</c> when absent.
+        /// The raw EXIF data: the TIFF structure, without the item's 4-byte offset. <c>null</c> when absent.
         /// </summary>
         public Byte[] ExifData
         {
