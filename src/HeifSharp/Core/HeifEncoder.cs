@@ -198,9 +198,9 @@ namespace HeifSharp.Core
                 Qp = settings.Qp > 6 ? settings.Qp - 6 : 0
             };
 
-            // Profile and level are copied from the colour settings so both pictures declare the
-            // same ones.
-            alpha.ProfileIdc = settings.ProfileIdc;
+            // The level is copied from the colour settings. A monochrome picture needs the range
+            // extensions profile (4): Main Still Picture allows 4:2:0 only.
+            alpha.ProfileIdc = 4;
             alpha.LevelIdc = settings.LevelIdc;
 
             /*

@@ -38,8 +38,6 @@ namespace HeifSharp.Core.Hevc
         private readonly int[] _line = new int[3 * 64 + 2];
         private readonly bool[] _known = new bool[129 * 2];
         private bool _filteredReady;
-        private int _preparedSize;
-        private int _preparedComponent;
 
         public IntraPrediction(SequenceParameterSet sps, PictureParameterSet pps, YuvPicture picture, NeighbourAvailability availability)
         {
@@ -124,8 +122,6 @@ namespace HeifSharp.Core.Hevc
                 Substitute(count);
             }
             _left[0] = _top[0];
-            _preparedSize = size;
-            _preparedComponent = component;
             _filteredReady = false;
         }
 

@@ -471,15 +471,13 @@ namespace HeifSharp.Core.Writing
         public static byte[] BuildConfigRecord(int profileIdc, int levelIdc, int chromaFormat, int bitDepth, byte[] vps, byte[] sps, byte[] pps)
         {
             var writer = new BoxWriter();
-            // Field order: version 1, then profile space and tier zero with the profile in the low
-            // five bits. After that come 32 compatibility flags, 48 constraint bits all zero, and
-            // the level.
+            // Field order: version 1, then the profile space, tier and profile, 32 compatibility
+            // flags, 48 constraint bits and the level. Those twelve bytes are the SPS's own, which
+            // start byte-aligned after its two header bytes and one byte of IDs.
             writer.WriteByte(1);
-            writer.WriteByte(profileIdc & 0x1F);
-            writer.WriteUInt32(profileIdc == 3 ? 0x60000000u : 0x40000000u);
-            writer.WriteUInt16(0);
-            writer.WriteUInt32(0);
-            writer.WriteByte(levelIdc);
+            byte[] profileTierLevel = new byte[12];
+            Array.Copy(Hevc.NalUnit.Parse(sps, 0, sps.Length).Rbsp, 3, profileTierLevel, 0, 12);
+            writer.WriteBytes(profileTierLevel);
             // Each of these bytes sets its reserved bits to one and carries its value in the low
             // bits.
             writer.WriteUInt16(0xF000);

@@ -256,21 +256,32 @@ namespace HeifSharp.Core.Writing
             writer.WriteFlag(false);
             writer.WriteBits(settings.ProfileIdc, 5);
 
+            bool rangeExtensions = settings.ProfileIdc == 4;
             for (int index = 0; index < 32; index++)
             {
-                // Compatibility flags are set for the profile itself and for 1 and 2.
+                // Compatibility flags are set for the profile itself, and for 1 and 2 when it is
+                // Main, Main 10 or Main Still Picture, whose streams those decoders take.
                 writer.WriteFlag(index == settings.ProfileIdc
-                    || index == 1
-                    || index == 2);
+                    || (!rangeExtensions && (index == 1 || index == 2)));
             }
 
-            // Progressive, not interlaced, non-packed and frame only. Then come 43 reserved zero
-            // bits and a zero flag.
+            // Progressive, not interlaced, non-packed and frame only.
             writer.WriteFlag(true);
             writer.WriteFlag(false);
             writer.WriteFlag(true);
             writer.WriteFlag(true);
-            writer.WriteBits(0, 22);
+            if (rangeExtensions)
+            {
+                // The Monochrome profile (Table A.2): max 12, 10 and 8 bit, max 4:2:2, 4:2:0 and
+                // monochrome, not intra-only, not one picture only, lower bit rate.
+                writer.WriteBits(0x1F9, 9);
+                writer.WriteBits(0, 13);
+            }
+            else
+            {
+                writer.WriteBits(0, 22);
+            }
+            // Then the rest of the 43 reserved zero bits and a zero flag.
             writer.WriteBits(0, 21);
             writer.WriteFlag(false);
             // No sub-layer profile or level data follows. This relies on both callers writing zero
