@@ -8,6 +8,7 @@ using Evvevia.Imaging;
 using Evvevia.Imaging.Format;
 using Evvevia.Lib;
 using Evvevia.Windows.Forms.OriginalImageListView;
+using HeifSharp.Core;
 using WebPSharp.Core;
 
 namespace Evvevia
@@ -28,6 +29,9 @@ namespace Evvevia
         public static string OverwriteFormSkipActionResString = "";
         public static string OverwriteFormSkipExplanationResString = "";
         public static string OverwriteFormTitleResString = "";
+
+        /// <summary>The quality HEIF and AVIF photos are written at: that of the JPEG and WebP writers.</summary>
+        private const int CodecQuality = 75;
 
         /// <summary>
         /// What happens when the output file exists. Askuser shows the overwrite dialog; its
@@ -131,6 +135,10 @@ namespace Evvevia
             {
                 return WebPBitmap.Load(fileName);
             }
+            if (HeifDecoder.IsHeif(data))
+            {
+                return HeifBitmap.Load(fileName);
+            }
             // Only data with a signature of its formats goes to System.Drawing: libgdiplus (Mono)
             // misreads some data that is no image at all.
             if (IsSystemDrawingFormat(data))
@@ -171,7 +179,7 @@ namespace Evvevia
 
         /// <summary>
         /// Writes an image. This is the one place a writer for a format plugs in: System.Drawing
-        /// for BMP, JPEG, GIF, PNG and TIFF, TargaFormat for Targa, WebPEncoder for WebP.
+        /// for BMP, JPEG, GIF, PNG and TIFF, TargaFormat for Targa, WebPEncoder for WebP, HeifEncoder for HEIF.
         /// </summary>
         internal static void SaveImage(Bitmap image, Stream stream, OutputFormat format)
         {
@@ -183,6 +191,7 @@ namespace Evvevia
                 case OutputFormat.Tif: image.Save(stream, ImageFormat.Tiff); break;
                 case OutputFormat.Targa: TargaFormat.Save(stream, image); break;
                 case OutputFormat.WebP: Write(stream, WebPEncoder.Encode(image)); break;
+                case OutputFormat.Heif: Write(stream, HeifEncoder.Encode(ToHeifImage(image), CodecQuality)); break;
                 default: image.Save(stream, ImageFormat.Png); break;
             }
         }
@@ -190,6 +199,24 @@ namespace Evvevia
         private static void Write(Stream stream, byte[] data)
         {
             stream.Write(data, 0, data.Length);
+        }
+
+        private static HeifImage ToHeifImage(Bitmap image)
+        {
+            HeifImage heif = new HeifImage(image.Width, image.Height) { HasAlpha = Image.IsAlphaPixelFormat(image.PixelFormat) };
+            BitmapData data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            try
+            {
+                for (int y = 0; y < image.Height; y++)
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride, heif.Pixels, y * heif.Stride, heif.Stride);
+                }
+            }
+            finally
+            {
+                image.UnlockBits(data);
+            }
+            return heif;
         }
 
         /// <summary>
@@ -207,6 +234,7 @@ namespace Evvevia
                 case ".tif": case ".tiff": return OutputFormat.Tif;
                 case ".tga": return OutputFormat.Targa;
                 case ".webp": return OutputFormat.WebP;
+                case ".heic": case ".heif": return OutputFormat.Heif;
                 default: return OutputFormat.SameAsOrignal;
             }
         }
@@ -221,6 +249,7 @@ namespace Evvevia
                 case OutputFormat.Tif: return ".tif";
                 case OutputFormat.Targa: return ".tga";
                 case OutputFormat.WebP: return ".webp";
+                case OutputFormat.Heif: return ".heic";
                 default: return ".png";
             }
         }

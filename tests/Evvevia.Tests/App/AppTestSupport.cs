@@ -8,6 +8,10 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+// Windows Forms under Mono drives one message loop: tests that show forms, run the program's
+// start or paint controls must not run beside each other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Evvevia.Tests.App
 {
 	/// <summary>

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using Evvevia.Imaging;
+using HeifSharp.Core;
 using WebPSharp.Core;
 using Xunit;
 using static Evvevia.Tests.App.AppTestSupport;
@@ -52,6 +53,20 @@ namespace Evvevia.Tests.App
 			WebPImage written = WebPDecoder.Decode(Path.Combine(folder, "out", "photo.webp"));
 			Assert.Equal(20, written.Width);
 			Assert.Equal(10, written.Height);
+		}
+
+		[Fact]
+		public void HeifPhoto_IsResizedAndWrittenBackAsHeif()
+		{
+			string photo = Path.Combine(folder, "photo.heic");
+			File.Copy(Evvevia.Tests.Heif.HeifDecoderTests.Fixture("photo.heic"), photo);
+			HeifImageInfo original = HeifDecoder.ReadInfo(photo);
+
+			Size written = ProcessAtHalfSize(photo);
+
+			HeifImage back = HeifDecoder.Decode(Path.Combine(folder, "out", "photo.heic"));
+			Assert.Equal(new Size(original.Width / 2, original.Height / 2), written);
+			Assert.Equal(written, new Size(back.Width, back.Height));
 		}
 	}
 }
