@@ -2,6 +2,7 @@ using System.Drawing.Imaging;
 
 using AvifSharp.Core.Av1;
 using AvifSharp.Core.Metadata;
+using AvifMetadata = HeifSharp.Core.Metadata.HeifMetadata;
 
 namespace AvifSharp.Core
 {

@@ -2,8 +2,9 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
-using AvifSharp.Core.Container;
+using HeifSharp.Core.Container;
 using AvifSharp.Core.Metadata;
+using AvifMetadata = HeifSharp.Core.Metadata.HeifMetadata;
 using Evvevia.Imaging.Format;
 
 namespace AvifSharp.Core

@@ -2,8 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AvifSharp.Core.Av1;
-using AvifSharp.Core.Container;
+using HeifSharp.Core.Container;
+using AvifContainer = HeifSharp.Core.Container.HeifContainer;
+using AvifFile = HeifSharp.Core.Container.HeifFile;
+using AvifItem = HeifSharp.Core.Container.HeifItem;
 using AvifSharp.Core.Metadata;
+using AvifMetadata = HeifSharp.Core.Metadata.HeifMetadata;
+using ExifTag = HeifSharp.Core.Metadata.ExifTag;
 using Evvevia.Win32.Filesystem;
 
 namespace AvifSharp.Core

@@ -1,4 +1,4 @@
-using AvifSharp.Core.Container;
+using HeifSharp.Core.Container;
 
 namespace AvifSharp.Core
 {

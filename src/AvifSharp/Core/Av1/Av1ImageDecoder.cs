@@ -1,5 +1,7 @@
 using System;
-using AvifSharp.Core.Container;
+using HeifSharp.Core.Container;
+using AvifFile = HeifSharp.Core.Container.HeifFile;
+using AvifItem = HeifSharp.Core.Container.HeifItem;
 
 namespace AvifSharp.Core.Av1 {
     /// <summary>

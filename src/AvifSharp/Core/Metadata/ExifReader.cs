@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Evvevia.Imaging.Metadata;
+using ExifDirectory = HeifSharp.Core.Metadata.ExifDirectory;
+using ExifTag = HeifSharp.Core.Metadata.ExifTag;
 
 namespace AvifSharp.Core.Metadata
 {
@@ -85,7 +88,7 @@ namespace AvifSharp.Core.Metadata
                 if (id == 0x8769 || id == 0x8825 || id == 0xA005)
                 {
                     long nested = r.ReadUInt32(entry + 8);
-                    ExifDirectory ifdDirectory = id == 0x8825 ? ExifDirectory.Gps : id == 0xA005 ? ExifDirectory.Interoperability : ExifDirectory.ExifSub;
+                    ExifDirectory ifdDirectory = id == 0x8825 ? ExifDirectory.Gps : id == 0xA005 ? ExifDirectory.Interoperability : ExifDirectory.Photo;
                     followers.Add(new KeyValuePair<ExifDirectory, long>(ifdDirectory, nested));
                 }
 

@@ -46,6 +46,24 @@ namespace HeifSharp.Core.Container {
       return brand == "avif" || brand == "avis" || brand == "avio";
     }
 
+    // The AVIF twin of IsHeif: any AVIF brand, major or compatible, makes the file AVIF. It also
+    // works on the first bytes of a file alone.
+    public static bool IsAvif(byte[] data) {
+      if (data == null || data.Length < 12) return false;
+      if (data[4] != 'f' || data[5] != 't' || data[6] != 'y' || data[7] != 'p') return false;
+      try {
+        BoxReader reader = new BoxReader(data);
+        BoxHeader box = reader.ReadBoxHeader();
+        string major;
+        string[] compatible = ReadFileType(reader.Slice(box), out major);
+        if (IsAvifBrand(major)) return true;
+        foreach (string brand in compatible) if (IsAvifBrand(brand)) return true;
+      } catch (HeifFormatException) {
+        return false;
+      }
+      return false;
+    }
+
     public static HeifFile Parse(byte[] data) {
       if (data == null) throw new ArgumentNullException("data");
       HeifFile file = new HeifFile(data);
@@ -305,6 +323,11 @@ namespace HeifSharp.Core.Container {
         }
         case "hvcC":
           property = ReadHevcConfig(reader);
+          break;
+        case "av1C":
+          // Marker, version, profile, level and format bits take four bytes; the configOBUs follow.
+          reader.Skip(4);
+          property = new Av1CodecConfiguration { ConfigObus = reader.ReadToEnd() };
           break;
         case "colr":
           property = ReadColour(reader);
@@ -608,7 +631,7 @@ namespace HeifSharp.Core.Container {
     internal ConstructionMethod Construction { get; set; }
     internal long BaseOffset { get; set; }
 
-    public bool IsImage { get { return ItemType == "hvc1" || ItemType == "hev1"; } }
+    public bool IsImage { get { return ItemType == "hvc1" || ItemType == "hev1" || ItemType == "av01"; } }
     public bool IsGrid { get { return ItemType == "grid"; } }
     public bool IsOverlay { get { return ItemType == "iovl"; } }
     public bool IsIdentity { get { return ItemType == "iden"; } }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Evvevia.Imaging.Metadata;
 
 namespace HeifSharp.Core.Metadata
 {
