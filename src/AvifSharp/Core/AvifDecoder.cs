@@ -128,10 +128,11 @@ namespace AvifSharp.Core
             // null in that case.
             info.AlphaPremultiplied = file.IsAlphaPremultiplied(alphaItem);
 
-            ColourInformation colour = primary.FindProperty<ColourInformation>();
+            // An item may carry an ICC 'colr' and an nclx one; the code points come from the nclx.
+            ColourInformation colour = primary.FindColour(false);
+            info.HasIccProfile = primary.FindColour(true) != null;
             if (colour != null)
             {
-                info.HasIccProfile = colour.IsIcc;
                 info.ColourPrimaries = colour.ColourPrimaries;
                 info.TransferCharacteristics = colour.TransferCharacteristics;
                 info.MatrixCoefficients = colour.MatrixCoefficients;
@@ -141,8 +142,8 @@ namespace AvifSharp.Core
             info.HasExif = file.FindDescriptiveItem(primary, "Exif", null) != null;
             info.HasXmp = FindXmpItem(file, primary) != null;
 
-            // The stream's colour is used only when the item has no 'colr' property; a 'colr'
-            // property always wins.
+            // The stream's colour is used only when the item has no nclx 'colr' property; an nclx
+            // 'colr' property always wins.
             ReadCodingInfo(file, coded, info, colour == null);
 
             return info;
@@ -298,8 +299,8 @@ namespace AvifSharp.Core
                 metadata.XmpData = file.GetItemData(xmpItem);
             }
 
-            ColourInformation colour = primary.FindProperty<ColourInformation>();
-            if (colour != null && colour.IsIcc)
+            ColourInformation colour = primary.FindColour(true);
+            if (colour != null)
             {
                 metadata.IccProfile = colour.IccProfile;
             }

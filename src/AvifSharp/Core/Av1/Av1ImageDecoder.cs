@@ -49,12 +49,10 @@ namespace AvifSharp.Core.Av1 {
             // pixels are cropped to it.
             if (info.Width > 0 && info.Height > 0) {
                 if (info.Width != width || info.Height != height) {
-                    // A 90 or 270 degree rotation swaps the declared size, so the crop compares
-                    // against the unrotated frame; for a declared 300x200 rotated 90, the crop
-                    // target is 200x300.
-                    bool swapRect = info.Rotation == 90 || info.Rotation == 270;
-                    int refWidth = swapRect ? info.Height : info.Width;
-                    int refHeight = swapRect ? info.Width : info.Height;
+                    // 'ispe' gives the size before any rotation, so it is compared with the frame
+                    // as coded.
+                    int refWidth = info.Width;
+                    int refHeight = info.Height;
                     // A declared size bigger than the frame in either direction leaves the pixels
                     // uncropped.
                     if (refWidth <= width && refHeight <= height) {

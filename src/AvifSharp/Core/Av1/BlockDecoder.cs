@@ -522,7 +522,8 @@ namespace AvifSharp.Core.Av1
 
         private void ResetBlockContext(int width4, int height4)
         {
-            for (int plane = 0; plane < _sequence.NumPlanes; plane++)
+            // Chroma contexts are reset only for blocks that carry chroma.
+            for (int plane = 0; plane < (_hasChroma ? _sequence.NumPlanes : 1); plane++)
             {
                 int subX = plane > 0 ? _sequence.SubsamplingX : 0;
                 int subY = plane > 0 ? _sequence.SubsamplingY : 0;
@@ -530,10 +531,10 @@ namespace AvifSharp.Core.Av1
                 sbyte[] aboveDc = _tile.AboveDcContext[plane];
                 byte[] leftLevel = _tile.LeftLevelContext[plane];
                 sbyte[] leftDc = _tile.LeftDcContext[plane];
-                int sbMask = _sequence.SuperblockSizeMi - 1;
-                for (int i = 0; i < (width4 >> subX); i++)
+                // The entries covered are those from the block's first to its last unit in the
+                // plane, so a 4-wide block carrying 4:2:0 chroma still resets one.
+                for (int above = _miCol >> subX; above < (_miCol + width4) >> subX; above++)
                 {
-                    int above = (_miCol >> subX) + i;
                     // Above-context writes stop at the array end for blocks that reach past the
                     // tile edge.
                     if (above >= aboveLevel.Length)
@@ -543,11 +544,11 @@ namespace AvifSharp.Core.Av1
                     aboveLevel[above] = 0;
                     aboveDc[above] = 0;
                 }
-                for (int i = 0; i < (height4 >> subY); i++)
+                for (int row = _miRow >> subY; row < (_miRow + height4) >> subY; row++)
                 {
-                    // Left contexts are indexed within the superblock, in the plane's own
-                    // subsampled units.
-                    int left = ((_miRow >> subY) + i) & sbMask;
+                    // Left contexts are indexed as the coefficient reads index them: in the
+                    // plane's own units, counted from the 32-unit row above the block.
+                    int left = row - ((_miRow & ~31) >> subY);
                     if (left >= leftLevel.Length)
                     {
                         break;
@@ -817,6 +818,12 @@ namespace AvifSharp.Core.Av1
         /// <summary>Decodes delta_lf (libaom read_delta_lf).</summary>
         private void ReadDeltaLoopFilter()
         {
+            // As for delta q, a skipped block the size of a whole superblock reads no delta lf.
+            if (_miSize == (_sequence.Use128x128Superblock
+                    ? BlockSize.Block128x128 : BlockSize.Block64x64) && _skip)
+            {
+                return;
+            }
             if (!_tile.ReadDeltas || !_header.DeltaLfPresent)
             {
                 return;
@@ -1381,8 +1388,9 @@ namespace AvifSharp.Core.Av1
                 _txTypePlane = plane;
                 _txTypeSize = txSize;
                 int step = ((_miRow & 31) >> subY) + y;
+                // The all-zero context looks at the whole block, not at its 64x64 chunk.
                 int eob = CoefficientDecoder.Read(_tile, plane, startX, startY, step, txSize,
-                    _readTxType, planeSize, _coefficients,
+                    _readTxType, PlaneBlockSize(subX, subY), _coefficients,
                     out int cul, out int dcSign, out TxType txType);
                 if (Trace != null)
                 {

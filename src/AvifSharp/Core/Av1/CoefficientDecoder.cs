@@ -70,7 +70,12 @@ internal static class CoefficientDecoder
         // coefficients beyond 32.
         Array.Clear(quantized, 0, ClearedExtent(txSize));
 
-        GetBlockContexts(tile, plane, x4, y4, width, height, txSize, planeBlockSize, out var allZeroContext, out var dcSignContext);
+        // Neighbour contexts past the plane's mode-info edge are not read.
+        var subX = plane > 0 ? tile.Sequence.SubsamplingX : 0;
+        var subY = plane > 0 ? tile.Sequence.SubsamplingY : 0;
+        var visibleWidth = Math.Min(width, (tile.Header.MiCols >> subX) - x4);
+        var visibleHeight = Math.Min(height, (tile.Header.MiRows >> subY) - (startY >> 2));
+        GetBlockContexts(tile, plane, x4, y4, visibleWidth, visibleHeight, txSize, planeBlockSize, out var allZeroContext, out var dcSignContext);
 
         var allZero = reader.ReadSymbol(cdf.TxbSkip[actualTxSize][allZeroContext]);
         if (allZero != 0)

@@ -87,7 +87,9 @@ namespace AvifSharp.Core.Av1
                             continue;
                         if (pass == 1 && y == 0)
                             continue;
-                        if (x >= planeWidth || y >= planeHeight)
+                        // Edges at or past the frame size lie in the padding and are not filtered.
+                        if (miCol * Av1Geometry.MiSize >= header.FrameWidth ||
+                            miRow * Av1Geometry.MiSize >= header.FrameHeight)
                             continue;
                         // The neighbour across the edge sits one chroma step back along the
                         // filtered axis; for example, with 4:2:0 on pass 0 that is miCol - 2.
@@ -204,16 +206,24 @@ namespace AvifSharp.Core.Av1
             int deltaLevel = plane == 0 ? pass : plane + 1;
             int level = levels[deltaLevel];
             LoopFilterParams loopFilter = header.LoopFilter;
+            // Chroma takes the block of the odd unit, the one that carries the chroma.
+            if (plane > 0)
+            {
+                miRow |= header.Sequence.SubsamplingY;
+                miCol |= header.Sequence.SubsamplingX;
+            }
             if (header.DeltaLfPresent)
             {
                 int delta = header.DeltaLfMulti ? state.DeltaLfs[deltaLevel][miRow, miCol] :
                   state.DeltaLfs[0][miRow, miCol];
-                // The block delta is added before the zero test, so a negative delta can turn
-                // filtering off for that block.
                 level = Av1Constants.Clip3(0, MaxLoopFilter, delta + level);
             }
-            if (level == 0)
-                return 0;
+            // The segment's loop filter feature for this level slot adds to it.
+            int segment = state.SegmentIds[miRow, miCol];
+            int feature = (int)SegmentFeature.AltLoopFilterYVertical + deltaLevel;
+            if (header.Segmentation.IsFeatureActive(segment, feature))
+                level = Av1Constants.Clip3(0, MaxLoopFilter,
+                  level + header.Segmentation.FeatureData[segment, feature]);
             if (loopFilter.DeltaEnabled)
             {
                 int shift = level >> 5;

@@ -222,7 +222,8 @@ namespace AvifSharp.Core.Av1
 			var toAlpha = new uint[maxValue + 1];
 			for (int value = 0; value <= maxValue; value++)
 			{
-				int full = info.FullRange ? value : ExpandLimitedRange (value, alpha.BitDepth, false);
+				// AVIF alpha is full range whatever the colour item's range is.
+				int full = value;
 				toAlpha[value] = ScaleTo8Bit (full, shift, maxValue);
 			}
 			ushort[] plane = alpha.Planes[0];
