@@ -1465,13 +1465,21 @@ namespace AvifSharp.Core.Av1
             }
             else
             {
+                // With subsampling the neighbour that carries the chroma is the odd unit of its
+                // pair, so the position moves onto it.
+                int subX = _sequence.SubsamplingX;
+                int subY = _sequence.SubsamplingY;
                 if (_availableUpChroma)
                 {
-                    above = Av1Constants.IsSmooth(_state.UvModes[_miRow - 1, _miCol]);
+                    int row = _miRow - 1 - (subY != 0 && (_miRow & 1) != 0 ? 1 : 0);
+                    int column = _miCol + (subX != 0 && (_miCol & 1) == 0 ? 1 : 0);
+                    above = Av1Constants.IsSmooth(_state.UvModes[row, column]);
                 }
                 if (_availableLeftChroma)
                 {
-                    left = Av1Constants.IsSmooth(_state.UvModes[_miRow, _miCol - 1]);
+                    int row = _miRow + (subY != 0 && (_miRow & 1) == 0 ? 1 : 0);
+                    int column = _miCol - 1 - (subX != 0 && (_miCol & 1) != 0 ? 1 : 0);
+                    left = Av1Constants.IsSmooth(_state.UvModes[row, column]);
                 }
             }
             return above || left;
