@@ -895,20 +895,25 @@ namespace AvifSharp.Core
             {
                 int planeWidth = frame.PlaneWidth[plane];
                 int planeHeight = frame.PlaneHeight[plane];
+                // The picture covers the subsampled size in the chroma planes, rounded up.
+                int subX = plane > 0 ? frame.SubsamplingX : 0;
+                int subY = plane > 0 ? frame.SubsamplingY : 0;
+                int pictureWidth = (width + subX) >> subX;
+                int pictureHeight = (height + subY) >> subY;
                 for (int y = 0; y < planeHeight; y++)
                 {
                     // Rows past the picture repeat the last real row. Columns past it repeat the
                     // last real column.
-                    int srcY = y < height ? y : height - 1;
+                    int srcY = y < pictureHeight ? y : pictureHeight - 1;
                     for (int x = 0; x < planeWidth; x++)
                     {
                         // Real pixels are left as they are. Only padding is written.
-                        if (x < width && y < height)
+                        if (x < pictureWidth && y < pictureHeight)
                         {
                             continue;
                         }
 
-                        int srcX = x < width ? x : width - 1;
+                        int srcX = x < pictureWidth ? x : pictureWidth - 1;
                         frame.SetSample(plane, x, y, frame.GetSample(plane, srcX, srcY));
                     }
                 }

@@ -7,7 +7,7 @@ namespace AvifSharp.Core.Av1
     /// unit has a CDEF index is filtered along its detected direction. The filter reads the
     /// deblocked frame as it was before CDEF and writes the frame in place.
     /// </summary>
-    internal static class CdefFilter
+    internal static partial class CdefFilter
     {
         private const int ParallelThreshold = 65536;
 

@@ -159,7 +159,7 @@ namespace AvifSharp.Core.Av1
         }
 
         // Adaptation step: pull the probabilities toward the decoded symbol.
-        private static void Adapt(ushort[] cdf, int symbol, int symbolCount)
+        internal static void Adapt(ushort[] cdf, int symbol, int symbolCount)
         {
             int count = cdf[symbolCount];
             // Adaptation slows as the counter grows. With 2 symbols and a count of 0 the rate is

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 
-namespace AvifSharp.Core.Encoders
+namespace AvifSharp.Core.Writing
 {
     // Writes an Exif payload (a little-endian TIFF structure) for an AVIF from a bitmap's
     // property items.
@@ -16,6 +16,9 @@ namespace AvifSharp.Core.Encoders
 
         // The ICC profile tag, which is left out of the payload.
         private const int IccProfileTag = 0x8773;
+
+        // The XMP packet tag.
+        private const int XmpTag = 0x02BC;
 
         // Tags below this go to the GPS directory.
         private const int HighestGpsTag = 31;
@@ -56,6 +59,34 @@ namespace AvifSharp.Core.Encoders
             catch (Exception) { return null; }
             if (items == null || items.Length == 0) return null;
             return Build(items);
+        }
+
+        // The Exif payload of a bitmap's property items, or null when there is none worth
+        // writing.
+        public static byte[] Write(PropertyItem[] items)
+        {
+            if (items == null || items.Length == 0) return null;
+            return Build(items);
+        }
+
+        // The XMP packet GDI+ keeps in tag 700 (XMLPacket), or null.
+        public static byte[] ExtractXmp(PropertyItem[] items)
+        {
+            if (items == null) return null;
+            foreach (PropertyItem item in items)
+            {
+                if (item.Id == XmpTag && item.Value != null && item.Value.Length > 0) return item.Value;
+            }
+            return null;
+        }
+
+        // An Exif item holds a four-byte big-endian offset to the TIFF header before the TIFF
+        // data; the header follows at once, so the offset is zero.
+        public static byte[] WrapForItem(byte[] tiff)
+        {
+            byte[] payload = new byte[4 + tiff.Length];
+            Array.Copy(tiff, 0, payload, 4, tiff.Length);
+            return payload;
         }
 
         public static byte[] Build(PropertyItem[] items)
