@@ -146,9 +146,11 @@ namespace AvifSharp.Core.Av1 {
         private static YuvFrame Reconstruct(byte[] data, FrameHeader header, IList<TileData> tiles) {
             SequenceHeader sequence = header.Sequence;
             // The coded frame covers whole 4x4 mode-info units, so it may be larger than
-            // FrameWidth by FrameHeight until cropped.
-            int codedWidth = header.MiCols * 4;
-            int codedHeight = header.MiRows * 4;
+            // FrameWidth by FrameHeight until cropped. It is rounded up to whole 64-sample units
+            // because transform blocks run past the mode-info grid and chroma from luma reads the
+            // luma they reconstruct there.
+            int codedWidth = (header.MiCols * 4 + 63) & ~63;
+            int codedHeight = (header.MiRows * 4 + 63) & ~63;
 
             YuvFrame frame = YuvFrame.Create(codedWidth, codedHeight, sequence.BitDepth, sequence.Monochrome, sequence.SubsamplingX, sequence.SubsamplingY);
             Av1FrameState state = new Av1FrameState(header);

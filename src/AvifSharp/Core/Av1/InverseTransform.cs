@@ -47,8 +47,8 @@ namespace AvifSharp.Core.Av1
             int planeHeight = frame.PlaneHeight[plane];
             int maxSample = (1 << bitDepth) - 1;
 
-            // Coded blocks may overhang the right or bottom edge of the frame; the residual outside the frame is
-            // discarded.
+            // Coded blocks may overhang the right or bottom edge of the frame; the residual outside the
+            // frame's whole 64-sample units is discarded.
             int visibleWidth = System.Math.Min(width, planeWidth - x);
             int visibleHeight = System.Math.Min(height, planeHeight - y);
             for (int row = 0; row < visibleHeight; row++)
