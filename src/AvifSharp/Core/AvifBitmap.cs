@@ -221,6 +221,10 @@ namespace AvifSharp.Core
                     catch (System.ArgumentException)
                     {
                     }
+                    catch (System.NotSupportedException)
+                    {
+                        // libgdiplus takes no property items on a bitmap made in memory.
+                    }
                 }
             }
 
@@ -234,6 +238,9 @@ namespace AvifSharp.Core
                                                                     metadata.XmpData));
                 }
                 catch (System.ArgumentException)
+                {
+                }
+                catch (System.NotSupportedException)
                 {
                 }
             }
@@ -393,6 +400,13 @@ namespace AvifSharp.Core
         {
             try
             {
+                // libgdiplus throws a plain Exception for a missing tag, so its absence is tested
+                // first, as SetOrientationTag does.
+                if (Array.IndexOf(bitmap.PropertyIdList, 274) < 0)
+                {
+                    return;
+                }
+
                 PropertyItem property = bitmap.GetPropertyItem(274);
                 if (property.Value == null || property.Value.Length < 2)
                 {
