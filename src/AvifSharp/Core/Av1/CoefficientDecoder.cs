@@ -113,7 +113,7 @@ internal static class CoefficientDecoder
             }
             else
             {
-                var context = BaseLevelContext(quantized, position, bhl, adjustedWidth, adjustedHeight, txClass);
+                var context = BaseLevelContext(quantized, position, bhl, adjustedWidth, adjustedHeight, txClass, txSize);
                 level = reader.ReadSymbol(cdf.CoeffBase[actualTxSize][planeType][context]);
             }
 
@@ -241,7 +241,7 @@ internal static class CoefficientDecoder
     }
 
     /// <summary>get_nz_map_ctx: context for a low (base) coefficient level.</summary>
-    internal static int BaseLevelContext(int[] quantized, int pos, int bhl, int width, int height, TxClass txClass)
+    internal static int BaseLevelContext(int[] quantized, int pos, int bhl, int width, int height, TxClass txClass, TxSize txSize)
     {
         var row = pos >> bhl;
         var column = pos - (row << bhl);
@@ -264,14 +264,16 @@ internal static class CoefficientDecoder
                 // Offsets start at 26 for position 0 and stop rising at 36 from position 2 onward.
                 return magnitude + OneDimensionalOffset[System.Math.Min(vpos, 4)];
             case TxClass.TwoDimensional:
-                if (width < height)
+                // The shape is that of the transform itself: 64x32 takes the wide offsets even
+                // though its coefficients stop at 32x32.
+                if (Av1Constants.TxWidth(txSize) < Av1Constants.TxHeight(txSize))
                 {
                     if (column < 2)
                     {
                         return TwoDimensionalContexts + 6 + magnitude;
                     }
                 }
-                else if (width > height)
+                else if (Av1Constants.TxWidth(txSize) > Av1Constants.TxHeight(txSize))
                 {
                     if (row < 2)
                     {
