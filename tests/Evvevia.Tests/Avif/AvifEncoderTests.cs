@@ -13,9 +13,17 @@ using Xunit;
 
 namespace Evvevia.Tests.Avif
 {
+	// These decode through AvifDecoder, whose static frame probe the decoder tests set, so they
+	// run apart from the other tests.
+	[CollectionDefinition("AvifEncoder", DisableParallelization = true)]
+	public class AvifEncoderCollection
+	{
+	}
+
 	// Files from AvifEncoder are checked with the reference decoder (avifdec, libavif over libaom)
 	// and read back with this project's decoder. enc_exif.jpg is a 20x12 JPEG whose Exif holds
 	// Make "Evvevia Cam" and DateTimeOriginal 2024:01:02 03:04:05.
+	[Collection("AvifEncoder")]
 	public class AvifEncoderTests
 	{
 		// Smooth gradients and waves with a little noise, like a small photo; with alpha, a ramp

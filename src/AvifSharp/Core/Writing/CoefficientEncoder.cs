@@ -83,7 +83,7 @@ namespace AvifSharp.Core.Writing
                 }
                 else
                 {
-                    int context = CoefficientDecoder.BaseLevelContext(levels, position, bhl, adjustedWidth, adjustedHeight, txClass);
+                    int context = CoefficientDecoder.BaseLevelContext(levels, position, bhl, adjustedWidth, adjustedHeight, txClass, txSize);
                     w.WriteSymbol(cdf.CoeffBase[actualTxSize][planeType][context], Math.Min(level, 3));
                 }
 
