@@ -70,7 +70,12 @@ internal static class CoefficientDecoder
         // coefficients beyond 32.
         Array.Clear(quantized, 0, ClearedExtent(txSize));
 
-        GetBlockContexts(tile, plane, x4, y4, width, height, txSize, planeBlockSize, out var allZeroContext, out var dcSignContext);
+        // Neighbour contexts past the plane's mode-info edge are not read.
+        var subX = plane > 0 ? tile.Sequence.SubsamplingX : 0;
+        var subY = plane > 0 ? tile.Sequence.SubsamplingY : 0;
+        var visibleWidth = Math.Min(width, (tile.Header.MiCols >> subX) - x4);
+        var visibleHeight = Math.Min(height, (tile.Header.MiRows >> subY) - (startY >> 2));
+        GetBlockContexts(tile, plane, x4, y4, visibleWidth, visibleHeight, txSize, planeBlockSize, out var allZeroContext, out var dcSignContext);
 
         var allZero = reader.ReadSymbol(cdf.TxbSkip[actualTxSize][allZeroContext]);
         if (allZero != 0)
@@ -108,7 +113,7 @@ internal static class CoefficientDecoder
             }
             else
             {
-                var context = BaseLevelContext(quantized, position, bhl, adjustedWidth, adjustedHeight, txClass);
+                var context = BaseLevelContext(quantized, position, bhl, adjustedWidth, adjustedHeight, txClass, txSize);
                 level = reader.ReadSymbol(cdf.CoeffBase[actualTxSize][planeType][context]);
             }
 
@@ -236,7 +241,7 @@ internal static class CoefficientDecoder
     }
 
     /// <summary>get_nz_map_ctx: context for a low (base) coefficient level.</summary>
-    internal static int BaseLevelContext(int[] quantized, int pos, int bhl, int width, int height, TxClass txClass)
+    internal static int BaseLevelContext(int[] quantized, int pos, int bhl, int width, int height, TxClass txClass, TxSize txSize)
     {
         var row = pos >> bhl;
         var column = pos - (row << bhl);
@@ -259,14 +264,16 @@ internal static class CoefficientDecoder
                 // Offsets start at 26 for position 0 and stop rising at 36 from position 2 onward.
                 return magnitude + OneDimensionalOffset[System.Math.Min(vpos, 4)];
             case TxClass.TwoDimensional:
-                if (width < height)
+                // The shape is that of the transform itself: 64x32 takes the wide offsets even
+                // though its coefficients stop at 32x32.
+                if (Av1Constants.TxWidth(txSize) < Av1Constants.TxHeight(txSize))
                 {
                     if (column < 2)
                     {
                         return TwoDimensionalContexts + 6 + magnitude;
                     }
                 }
-                else if (width > height)
+                else if (Av1Constants.TxWidth(txSize) > Av1Constants.TxHeight(txSize))
                 {
                     if (row < 2)
                     {
