@@ -124,9 +124,9 @@ namespace Evvevia
 
         /// <summary>
         /// Reads a photo. This is the one place a reader for a format plugs in, known by the
-        /// file's first bytes: System.Drawing reads BMP, JPEG, GIF, PNG and TIFF; the WebP, HEIF
-        /// and AVIF readers are joined here by their codec issues. Anything else, and a file of
-        /// these formats that System.Drawing cannot decode, throws InvalidDataException.
+        /// file's first bytes: the codecs read WebP, AVIF and HEIF, System.Drawing reads BMP, JPEG,
+        /// GIF, PNG and TIFF. Anything else, and a file of these formats that System.Drawing cannot
+        /// decode, throws InvalidDataException.
         /// </summary>
         internal static Bitmap LoadImage(string fileName)
         {
@@ -134,6 +134,10 @@ namespace Evvevia
             if (HasSignature(data, 0, "RIFF") && HasSignature(data, 8, "WEBP"))
             {
                 return WebPBitmap.Load(fileName);
+            }
+            if (AVIFFormat.IsAvif(data))
+            {
+                return (Bitmap)AVIFFormat.Load(data);
             }
             if (HeifDecoder.IsHeif(data))
             {
@@ -179,7 +183,7 @@ namespace Evvevia
 
         /// <summary>
         /// Writes an image. This is the one place a writer for a format plugs in: System.Drawing
-        /// for BMP, JPEG, GIF, PNG and TIFF, TargaFormat for Targa, WebPEncoder for WebP, HeifEncoder for HEIF.
+        /// for BMP, JPEG, GIF, PNG and TIFF, TargaFormat for Targa, WebPEncoder for WebP, HeifEncoder for HEIF, AVIFFormat for AVIF.
         /// </summary>
         internal static void SaveImage(Bitmap image, Stream stream, OutputFormat format)
         {
@@ -192,6 +196,7 @@ namespace Evvevia
                 case OutputFormat.Targa: TargaFormat.Save(stream, image); break;
                 case OutputFormat.WebP: Write(stream, WebPEncoder.Encode(image)); break;
                 case OutputFormat.Heif: Write(stream, HeifEncoder.Encode(ToHeifImage(image), CodecQuality)); break;
+                case OutputFormat.Avif: AVIFFormat.Save(stream, image, BitDepth.Bits8, CodecQuality); break;
                 default: image.Save(stream, ImageFormat.Png); break;
             }
         }
@@ -235,6 +240,7 @@ namespace Evvevia
                 case ".tga": return OutputFormat.Targa;
                 case ".webp": return OutputFormat.WebP;
                 case ".heic": case ".heif": return OutputFormat.Heif;
+                case ".avif": return OutputFormat.Avif;
                 default: return OutputFormat.SameAsOrignal;
             }
         }
@@ -250,6 +256,7 @@ namespace Evvevia
                 case OutputFormat.Targa: return ".tga";
                 case OutputFormat.WebP: return ".webp";
                 case OutputFormat.Heif: return ".heic";
+                case OutputFormat.Avif: return ".avif";
                 default: return ".png";
             }
         }

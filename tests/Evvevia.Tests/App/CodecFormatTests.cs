@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using Evvevia.Imaging;
+using AvifSharp.Core;
+using Evvevia.Imaging.Format;
 using HeifSharp.Core;
 using WebPSharp.Core;
 using Xunit;
@@ -67,6 +69,22 @@ namespace Evvevia.Tests.App
 			HeifImage back = HeifDecoder.Decode(Path.Combine(folder, "out", "photo.heic"));
 			Assert.Equal(new Size(original.Width / 2, original.Height / 2), written);
 			Assert.Equal(written, new Size(back.Width, back.Height));
+		}
+
+		[Fact]
+		public void AvifPhoto_IsResizedAndWrittenBackAsAvif()
+		{
+			string photo = Path.Combine(folder, "photo.avif");
+			using (Bitmap source = new Bitmap(WritePhoto(folder, "photo.png", 40, 20, ImageFormat.Png)))
+			using (FileStream stream = File.Create(photo))
+			{
+				AVIFFormat.Save(stream, source, BitDepth.Bits8, 75);
+			}
+
+			Assert.Equal(new Size(20, 10), ProcessAtHalfSize(photo));
+			AvifImage written = AvifDecoder.Decode(File.ReadAllBytes(Path.Combine(folder, "out", "photo.avif")));
+			Assert.Equal(20, written.Width);
+			Assert.Equal(10, written.Height);
 		}
 	}
 }
