@@ -16,7 +16,9 @@ namespace Evvevia.Tests.Avif
 	// alpha item, odd at 33x17, lossless with -l, exif with --exif (orientation 6, so avifenc added
 	// irot 3) and --xmp, grid with -g 2x1, icc with --icc (an ICC colr beside the nclx one), w420
 	// at quantizer 30-40 from ImageMagick's wizard: scaled to 120x160, edge at 20-40 from an 88x56
-	// crop of rose: scaled 4 times.
+	// crop of rose: scaled 4 times; sb128 from a 16-bit gradient at speed 0 with -a sb-size=128,
+	// tx64 from a 140x92 crop of rose: at speed 0, s422 with -y 422 from rose: scaled 4 times, and
+	// rav1e with -c rav1e at quantizer 35-55 from a 100x140 crop of wizard:.
 	public class AvifDecoderTests
 	{
 		private static string Fixture(string name) => Path.Combine("Fixtures", "Avif", name);
@@ -56,8 +58,10 @@ namespace Evvevia.Tests.Avif
 		}
 
 		// The coded frame must match libaom/dav1d sample for sample; avifdec writes it as y4m.
-		// w420 (120x160) has 4:2:0 blocks whose smooth neighbours carry the chroma of a pair, and
-		// edge (88x56) chroma-from-luma blocks whose luma runs past the mode-info grid.
+		// w420 (120x160) has 4:2:0 blocks whose smooth neighbours carry the chroma of a pair, edge
+		// (88x56) chroma-from-luma blocks whose luma runs past the mode-info grid, sb128 (12 bits)
+		// 128x128 blocks, tx64 64x32 transforms, s422 transform blocks past the frame edge, rav1e
+		// skipped blocks in the second superblock row and deblocking next to the frame edge.
 		[Theory]
 		[InlineData("q420.avif")]
 		[InlineData("q444.avif")]
@@ -67,6 +71,10 @@ namespace Evvevia.Tests.Avif
 		[InlineData("grid.avif")]
 		[InlineData("w420.avif")]
 		[InlineData("edge.avif")]
+		[InlineData("sb128.avif")]
+		[InlineData("tx64.avif")]
+		[InlineData("s422.avif")]
+		[InlineData("rav1e.avif")]
 		public void Decode_ReconstructsTheFrameExactly(string file)
 		{
 			string y4m = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".y4m");
