@@ -13,7 +13,7 @@ namespace Evvevia.Tests.Avif
 {
 	// The .avif fixtures were made by avifenc 0.11 (libaom) from small PNGs and each .png by
 	// avifdec -d 8 from the same file: q420/q444 at quantizer 24-32, d10 at 10 bits, alpha with an
-	// alpha item, odd at 33x17, lossless with -l, exif with --exif (orientation 6, so avifenc added
+	// alpha item beside limited-range colour, odd at 33x17, lossless with -l, exif with --exif (orientation 6, so avifenc added
 	// irot 3) and --xmp, grid with -g 2x1, icc with --icc (an ICC colr beside the nclx one), w420
 	// at quantizer 30-40 from ImageMagick's wizard: scaled to 120x160, edge at 20-40 from an 88x56
 	// crop of rose: scaled 4 times; sb128 from a 16-bit gradient at speed 0 with -a sb-size=128,
