@@ -11,14 +11,15 @@ using Xunit;
 
 namespace Evvevia.Tests.Avif
 {
-	// The .avif fixtures were made by avifenc 0.11 (libaom) from small PNGs and each .png by
-	// avifdec -d 8 from the same file: q420/q444 at quantizer 24-32, d10 at 10 bits, alpha with an
-	// alpha item beside limited-range colour, odd at 33x17, lossless with -l, exif with --exif (orientation 6, so avifenc added
-	// irot 3) and --xmp, grid with -g 2x1, icc with --icc (an ICC colr beside the nclx one), w420
-	// at quantizer 30-40 from ImageMagick's wizard: scaled to 120x160, edge at 20-40 from an 88x56
-	// crop of rose: scaled 4 times; sb128 from a 16-bit gradient at speed 0 with -a sb-size=128,
-	// tx64 from a 140x92 crop of rose: at speed 0, s422 with -y 422 from rose: scaled 4 times, and
-	// rav1e with -c rav1e at quantizer 35-55 from a 100x140 crop of wizard:.
+	// The .avif fixtures were made by avifenc 0.11 (libaom unless named) from small PNGs and each
+	// .png by avifdec -d 8 from the same file: q420/q444 at quantizer 24-32, d10 at 10 bits, alpha
+	// with an alpha item beside limited-range colour, prem the same picture premultiplied (-p), odd
+	// at 33x17, lossless with -l, exif with --exif (orientation 6, so avifenc added irot 3) and
+	// --xmp, grid with -g 2x1, icc with --icc (an ICC colr beside the nclx one); w420 at quantizer
+	// 30-40 from ImageMagick's wizard: scaled to 120x160, edge at 20-40 from an 88x56 crop of
+	// rose: scaled 4 times, sb128 from a 16-bit gradient at speed 0 with -a sb-size=128, tx64 from
+	// a 140x92 crop of rose: at speed 0, s422 with -y 422 from rose: scaled 4 times, and rav1e with
+	// -c rav1e at quantizer 35-55 from a 100x140 crop of wizard:.
 	public class AvifDecoderTests
 	{
 		private static string Fixture(string name) => Path.Combine("Fixtures", "Avif", name);
@@ -107,6 +108,32 @@ namespace Evvevia.Tests.Avif
 			{
 				Av1ImageDecoder.FrameProbe = null;
 				File.Delete(y4m);
+			}
+		}
+
+		// prem was made with -p: the colour is stored multiplied by alpha and the decoder divides
+		// it out again. Where alpha is tiny that division magnifies rounding, so the pixels are
+		// compared multiplied by alpha.
+		[Fact]
+		public void Decode_UndoesPremultipliedAlpha()
+		{
+			AvifImage image = AvifDecoder.Decode(Bytes("prem.avif"));
+			Assert.True(image.Info.AlphaPremultiplied);
+
+			using (Bitmap actual = AvifBitmap.ToBitmap(image))
+			using (Bitmap expected = new Bitmap(Fixture("prem.png")))
+			{
+				for (int y = 0; y < expected.Height; y++)
+				{
+					for (int x = 0; x < expected.Width; x++)
+					{
+						Color e = expected.GetPixel(x, y);
+						Color a = actual.GetPixel(x, y);
+						Assert.Equal(e.A, a.A);
+						int difference = Math.Max(Math.Max(Math.Abs(e.R - a.R), Math.Abs(e.G - a.G)), Math.Abs(e.B - a.B)) * e.A / 255;
+						Assert.True(difference <= 2, "at " + x + "," + y + ": expected " + e + ", got " + a);
+					}
+				}
 			}
 		}
 
