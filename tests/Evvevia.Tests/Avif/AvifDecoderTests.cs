@@ -270,6 +270,11 @@ namespace Evvevia.Tests.Avif
 			byte[] forbidden = Bytes("q420.avif");
 			forbidden[Encoding.ASCII.GetString(forbidden).IndexOf("mdat", StringComparison.Ordinal) + 4] |= 0x80;
 			Assert.Throws<Av1FormatException>(() => AvifDecoder.Decode(forbidden));
+
+			// The grid's data opens the item data; two rows of two tiles need four, it names two.
+			byte[] grid = Bytes("grid.avif");
+			grid[Encoding.ASCII.GetString(grid).IndexOf("mdat", StringComparison.Ordinal) + 6] = 1;
+			Assert.Throws<AvifFormatException>(() => AvifDecoder.Decode(grid));
 		}
 	}
 }
