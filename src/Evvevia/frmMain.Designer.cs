@@ -27,11 +27,13 @@ namespace Evvevia
             this.cboFormat = new System.Windows.Forms.ComboBox();
             this.lblOverwrite = new System.Windows.Forms.Label();
             this.cboOverwrite = new System.Windows.Forms.ComboBox();
-            this.lblPercent = new System.Windows.Forms.Label();
-            this.updPercent = new System.Windows.Forms.NumericUpDown();
+            this.lblMode = new System.Windows.Forms.Label();
+            this.cboMode = new System.Windows.Forms.ComboBox();
+            this.pnlResize = new System.Windows.Forms.Panel();
+            this.ctlResize = new Evvevia.View_controls.ctlResizeModeControls();
             this.btnStart = new System.Windows.Forms.Button();
             this.pnlOptions.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.updPercent)).BeginInit();
+            this.pnlResize.SuspendLayout();
             this.SuspendLayout();
             // 
             // lstPhotos
@@ -50,12 +52,12 @@ namespace Evvevia
             this.pnlOptions.Controls.Add(this.cboFormat);
             this.pnlOptions.Controls.Add(this.lblOverwrite);
             this.pnlOptions.Controls.Add(this.cboOverwrite);
-            this.pnlOptions.Controls.Add(this.lblPercent);
-            this.pnlOptions.Controls.Add(this.updPercent);
+            this.pnlOptions.Controls.Add(this.lblMode);
+            this.pnlOptions.Controls.Add(this.cboMode);
             this.pnlOptions.Controls.Add(this.btnStart);
             this.pnlOptions.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.pnlOptions.Name = "pnlOptions";
-            this.pnlOptions.Size = new System.Drawing.Size(720, 112);
+            this.pnlOptions.Size = new System.Drawing.Size(860, 112);
             this.pnlOptions.TabIndex = 1;
             // 
             // lblDestination
@@ -131,39 +133,44 @@ namespace Evvevia
             this.cboOverwrite.Size = new System.Drawing.Size(128, 21);
             this.cboOverwrite.TabIndex = 5;
             // 
-            // lblPercent
+            // lblMode
             // 
-            this.lblPercent.Location = new System.Drawing.Point(8, 88);
-            this.lblPercent.Name = "lblPercent";
-            this.lblPercent.Size = new System.Drawing.Size(110, 20);
-            this.lblPercent.Text = "Resize to (%):";
+            this.lblMode.Location = new System.Drawing.Point(8, 88);
+            this.lblMode.Name = "lblMode";
+            this.lblMode.Size = new System.Drawing.Size(110, 20);
+            this.lblMode.Text = "Mode:";
             // 
-            // updPercent
+            // cboMode
             // 
-            this.updPercent.Location = new System.Drawing.Point(120, 86);
-            this.updPercent.Maximum = new decimal(new int[] {
-            1000,
-            0,
-            0,
-            0});
-            this.updPercent.Minimum = new decimal(new int[] {
-            1,
-            0,
-            0,
-            0});
-            this.updPercent.Name = "updPercent";
-            this.updPercent.Size = new System.Drawing.Size(80, 20);
-            this.updPercent.TabIndex = 6;
-            this.updPercent.Value = new decimal(new int[] {
-            50,
-            0,
-            0,
-            0});
+            this.cboMode.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cboMode.Items.AddRange(new object[] {
+            "Resize",
+            "Crop to size",
+            "Crop to fill"});
+            this.cboMode.Location = new System.Drawing.Point(120, 85);
+            this.cboMode.Name = "cboMode";
+            this.cboMode.Size = new System.Drawing.Size(140, 21);
+            this.cboMode.TabIndex = 6;
+            // 
+            // pnlResize
+            // 
+            this.pnlResize.AutoScroll = true;
+            this.pnlResize.Controls.Add(this.ctlResize);
+            this.pnlResize.Dock = System.Windows.Forms.DockStyle.Right;
+            this.pnlResize.Name = "pnlResize";
+            this.pnlResize.Size = new System.Drawing.Size(340, 328);
+            this.pnlResize.TabIndex = 2;
+            // 
+            // ctlResize
+            // 
+            this.ctlResize.Location = new System.Drawing.Point(4, 4);
+            this.ctlResize.Name = "ctlResize";
+            this.ctlResize.TabIndex = 0;
             // 
             // btnStart
             // 
             this.btnStart.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnStart.Location = new System.Drawing.Point(600, 72);
+            this.btnStart.Location = new System.Drawing.Point(740, 72);
             this.btnStart.Name = "btnStart";
             this.btnStart.Size = new System.Drawing.Size(108, 32);
             this.btnStart.TabIndex = 7;
@@ -171,15 +178,16 @@ namespace Evvevia
             // 
             // frmMain
             // 
-            this.ClientSize = new System.Drawing.Size(720, 440);
+            this.ClientSize = new System.Drawing.Size(860, 500);
             this.Controls.Add(this.lstPhotos);
+            this.Controls.Add(this.pnlResize);
             this.Controls.Add(this.pnlOptions);
             this.Name = "frmMain";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Evvevia";
             this.pnlOptions.ResumeLayout(false);
             this.pnlOptions.PerformLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.updPercent)).EndInit();
+            this.pnlResize.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
@@ -196,8 +204,10 @@ namespace Evvevia
         internal System.Windows.Forms.ComboBox cboFormat;
         private System.Windows.Forms.Label lblOverwrite;
         internal System.Windows.Forms.ComboBox cboOverwrite;
-        private System.Windows.Forms.Label lblPercent;
-        internal System.Windows.Forms.NumericUpDown updPercent;
+        private System.Windows.Forms.Label lblMode;
+        internal System.Windows.Forms.ComboBox cboMode;
+        private System.Windows.Forms.Panel pnlResize;
+        internal Evvevia.View_controls.ctlResizeModeControls ctlResize;
         internal System.Windows.Forms.Button btnStart;
     }
 }

@@ -1,11 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using Evvevia.Imaging;
 
 namespace Evvevia
 {
-	/// <summary>The main window: the photos to process, the destination, the format, what to do with existing files, the resize, and Start.</summary>
+	/// <summary>The main window: the photos to process, the resize panel, the destination, the format, what to do with existing files, the mode, and Start.</summary>
 	public partial class frmMain : Form
 	{
 		public frmMain(string[] files)
@@ -18,6 +19,9 @@ namespace Evvevia
 			}
 			cboFormat.SelectedIndex = (int)OutputFormat.SameAsOrignal;
 			cboOverwrite.SelectedIndex = (int)OverwritePolicy.Askuser;
+			ctlResize.LoadLangStrings(CultureInfo.CurrentUICulture.LCID);
+			cboMode.SelectedIndex = 0;
+			cboMode.SelectedIndexChanged += new EventHandler(cboMode_SelectedIndexChanged);
 			chkSameAsOriginal.CheckedChanged += delegate { txtDestination.Enabled = btnBrowse.Enabled = !chkSameAsOriginal.Checked; };
 			btnBrowse.Click += new EventHandler(btnBrowse_Click);
 			btnStart.Click += new EventHandler(btnStart_Click);
@@ -42,13 +46,22 @@ namespace Evvevia
 				DestinationFolder = txtDestination.Text,
 				DestinationFolderSameAsOriginal = chkSameAsOriginal.Checked,
 				OutputFormat = (OutputFormat)cboFormat.SelectedIndex,
-				ResizeSettings = new ResizeSettings
-				{
-					MeasurementType = ResizeMeasurement.Percentage,
-					PercentWidth = (int)updPercent.Value,
-					PercentHeight = (int)updPercent.Value
-				}
+				ResizeSettings = ctlResize.ResizeSettings
 			};
+		}
+
+		/// <summary>
+		/// Resize (the panel's side choice and resize to fit refine it), crop to size or crop to
+		/// fill: the resize modes the panel does not choose itself.
+		/// </summary>
+		private void cboMode_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			switch (cboMode.SelectedIndex)
+			{
+				case 1: ctlResize.SelectedMode = ResizeMode.CropSize; break;
+				case 2: ctlResize.SelectedMode = ResizeMode.CropFull; break;
+				default: ctlResize.SelectedMode = ResizeMode.Factor; break;
+			}
 		}
 
 		/// <summary>The progress and results dialog for settings, with its texts and options set.</summary>

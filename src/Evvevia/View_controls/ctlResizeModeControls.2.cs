@@ -192,7 +192,7 @@ namespace Evvevia.View_controls
 			pnlSideResize.Left = radSideResize.Left;
 			// Side resize hides the swap option. Aspect ratio can only be edited, and is forced
 			// on, while side resize is enabled.
-			chkReverseWidthandHeight.Visible = bEnable ? true : false;
+			chkReverseWidthandHeight.Visible = !bEnable;
 			chkMaintainAspectRatio.Enabled = bEnable ? true : false;
 			if (bEnable)
 			{
@@ -218,9 +218,10 @@ namespace Evvevia.View_controls
                     break;
                 case ResizeOptionType.Resize:
 					// With a plain resize, the option applies to CropFull always, and to Factor
-					// only when the chosen preset is not in lstPresetsNotForFit.
+					// and FitExact (Factor with resize to fit) only when the chosen preset is not
+					// in lstPresetsNotForFit.
 					bIsShown = mResizeMode == ResizeMode.CropFull 
-						|| (mResizeMode == ResizeMode.Factor && !lstPresetsNotForFit.Contains(PresetResizeOption));
+						|| ((mResizeMode == ResizeMode.Factor || mResizeMode == ResizeMode.FitExact) && !lstPresetsNotForFit.Contains(PresetResizeOption));
                     break;
                 default:
                     bIsShown = true;
@@ -268,15 +269,5 @@ namespace Evvevia.View_controls
 
 			return dNewSize;
 		}
-
-        protected override void Dispose(bool disposing)
-        {
-            // components is only created when the designer adds components, so it may be null.
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
     }
 }

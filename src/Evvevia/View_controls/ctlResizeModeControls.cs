@@ -271,7 +271,7 @@ namespace Evvevia.View_controls
             CropPosition = settings.CropXYPosition;
             UseCustomCropXYCoordinates = settings.UseCustomCropXYCoordinates;
             CustomCropXYCoordinates = settings.CustomCropXYCoordinates;
-            ResizeOption = (ResizeOptionType)settings.ResizeOption;
+            MeasurementType = (ResizeMeasurement)settings.MeasurementType;
             ResizeBySideType = (ResizeBySideType)settings.SideType;
             SideMeasurementType = (ResizeMeasurement)settings.SideMeasurementType;
             CustomSide = settings.CustomSide;

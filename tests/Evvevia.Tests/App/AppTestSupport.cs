@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -49,15 +51,53 @@ namespace Evvevia.Tests.App
 			return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
 		}
 
-		/// <summary>Runs the message loop until done() or the timeout.</summary>
-		public static void PumpUntil(Func<bool> done, int timeoutMs = 30000)
+		/// <summary>
+		/// Shows the progress dialog and runs the message loop until its run has finished. The
+		/// worker's progress and completion are posted to a queue this thread runs: neither
+		/// xunit's context on the thread nor Mono's Windows Forms one (whose marshalling control
+		/// may belong to another test's thread) would bring them here.
+		/// </summary>
+		public static void RunToCompletion(frmRestore frm)
 		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while (!done())
+			SynchronizationContext previous = SynchronizationContext.Current;
+			QueueContext queue = new QueueContext();
+			SynchronizationContext.SetSynchronizationContext(queue);
+			try
 			{
-				if (watch.ElapsedMilliseconds > timeoutMs) throw new TimeoutException();
-				Application.DoEvents();
-				Thread.Sleep(5);
+				frm.Show();
+				Stopwatch watch = Stopwatch.StartNew();
+				while (!Field<bool>(frm, "bInCloseState"))
+				{
+					if (watch.ElapsedMilliseconds > 30000) throw new TimeoutException();
+					Application.DoEvents();
+					queue.RunPosted();
+					Thread.Sleep(5);
+				}
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(previous);
+			}
+		}
+
+		private sealed class QueueContext : SynchronizationContext
+		{
+			private readonly ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>> posted = new ConcurrentQueue<KeyValuePair<SendOrPostCallback, object>>();
+
+			public override void Post(SendOrPostCallback d, object state)
+			{
+				posted.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
+			}
+
+			public override SynchronizationContext CreateCopy()
+			{
+				return this;
+			}
+
+			public void RunPosted()
+			{
+				KeyValuePair<SendOrPostCallback, object> item;
+				while (posted.TryDequeue(out item)) item.Key(item.Value);
 			}
 		}
 

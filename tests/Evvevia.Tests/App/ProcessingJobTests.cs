@@ -45,12 +45,11 @@ namespace Evvevia.Tests.App
 		{
 			frmMain main = new frmMain(files);
 			main.txtDestination.Text = output;
-			main.updPercent.Value = 50;
+			main.ctlResize.ResizeSettings = new ResizeSettings { MeasurementType = ResizeMeasurement.Percentage, PercentWidth = 50, PercentHeight = 50 };
 			main.cboOverwrite.SelectedIndex = (int)policy;
 			if (setup != null) setup(main);
 			frmRestore frm = main.CreateProgressForm(main.CreateProcessSettings());
-			frm.Show();
-			PumpUntil(() => Field<bool>(frm, "bInCloseState"));
+			RunToCompletion(frm);
 			return frm;
 		}
 
