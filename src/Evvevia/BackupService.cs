@@ -40,13 +40,14 @@ namespace Evvevia
 
 		/// <summary>
 		/// Stored in XML in place of CreationDT. Invariant culture lets a file saved under one
-		/// locale read back under another. The "F" pattern keeps whole seconds only.
+		/// locale read back under another. The round-trip "o" pattern keeps the fraction of a second
+		/// and the time zone, so restored timestamps match.
 		/// </summary>
 		public string CreationDTInvariant
 		{
 			get
 			{
-				return this.CreationDT.ToString("F", CultureInfo.InvariantCulture);
+				return this.CreationDT.ToString("o", CultureInfo.InvariantCulture);
 			}
 			set
 			{
@@ -59,7 +60,7 @@ namespace Evvevia
 		{
 			get
 			{
-                return this.ModifiedDT.ToString("F", CultureInfo.InvariantCulture);
+                return this.ModifiedDT.ToString("o", CultureInfo.InvariantCulture);
 			}
 			set
 			{
@@ -71,7 +72,7 @@ namespace Evvevia
 		{
 			get
 			{
-                return this.LastAccessedDT.ToString("F", CultureInfo.InvariantCulture);
+                return this.LastAccessedDT.ToString("o", CultureInfo.InvariantCulture);
 			}
 			set
 			{
@@ -83,7 +84,7 @@ namespace Evvevia
 		{
 			get
 			{
-                return this.ProcessedDT.ToString("F", CultureInfo.InvariantCulture);
+                return this.ProcessedDT.ToString("o", CultureInfo.InvariantCulture);
 			}
 			set
 			{

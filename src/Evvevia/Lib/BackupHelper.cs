@@ -58,7 +58,7 @@ namespace Evvevia.Lib
 				}, BackupMetadataFilename);
 
 			// back up image files
-			foreach (var photo1 in settings.Photos)
+			foreach (ImageListViewItem photo1 in photos)
 			{
 				CreateBackupOfImageFile(photo1, subfolder2, processingDT);
 			}
@@ -175,21 +175,23 @@ namespace Evvevia.Lib
 			string backupFilemetadataXml = zipUtil.GetZipComment(backupFilename);
 
 			var serializer = new XmlSerializer(typeof(BackupMetadata));
-			var readData = serializer.Deserialize(StringToStream(backupFilemetadataXml));
+			// A StringReader, because the comment declares utf-16 and a byte stream of it would not be.
+			var readData = serializer.Deserialize(new StringReader(backupFilemetadataXml));
 			var originalFileMetadata = (BackupMetadata)readData;
 
-			if (!String.IsNullOrEmpty(outputFolder))
+			if (String.IsNullOrEmpty(outputFolder))
 			{
 				outputFolder = Path.GetDirectoryName(originalFileMetadata.Filename);
 			}
+			string restoredFilename = Path.Combine(outputFolder, Path.GetFileName(originalFileMetadata.Filename));
 
 			zipUtil.ExtractZip(backupFilename, outputFolder);
 
 			// Timestamps are set after extraction, which would otherwise leave the extraction time
 			// on the file.
-			File.SetCreationTimeUtc(originalFileMetadata.Filename, originalFileMetadata.CreationDT);
-			File.SetLastWriteTimeUtc(originalFileMetadata.Filename, originalFileMetadata.ModifiedDT);
-			File.SetLastAccessTimeUtc(originalFileMetadata.Filename, originalFileMetadata.LastAccessedDT);
+			File.SetCreationTimeUtc(restoredFilename, originalFileMetadata.CreationDT);
+			File.SetLastWriteTimeUtc(restoredFilename, originalFileMetadata.ModifiedDT);
+			File.SetLastAccessTimeUtc(restoredFilename, originalFileMetadata.LastAccessedDT);
 
 			return true;
 		}
