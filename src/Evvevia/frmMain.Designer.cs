@@ -23,6 +23,8 @@ namespace Evvevia
             this.lblDestination = new System.Windows.Forms.Label();
             this.txtDestination = new System.Windows.Forms.TextBox();
             this.btnBrowse = new System.Windows.Forms.Button();
+            this.chkZip = new System.Windows.Forms.CheckBox();
+            this.chkBackup = new System.Windows.Forms.CheckBox();
             this.lblFormat = new System.Windows.Forms.Label();
             this.cboFormat = new System.Windows.Forms.ComboBox();
             this.lblOverwrite = new System.Windows.Forms.Label();
@@ -46,6 +48,8 @@ namespace Evvevia
             this.pnlOptions.Controls.Add(this.lblDestination);
             this.pnlOptions.Controls.Add(this.txtDestination);
             this.pnlOptions.Controls.Add(this.btnBrowse);
+            this.pnlOptions.Controls.Add(this.chkZip);
+            this.pnlOptions.Controls.Add(this.chkBackup);
             this.pnlOptions.Controls.Add(this.lblFormat);
             this.pnlOptions.Controls.Add(this.cboFormat);
             this.pnlOptions.Controls.Add(this.lblOverwrite);
@@ -79,6 +83,22 @@ namespace Evvevia
             this.btnBrowse.Size = new System.Drawing.Size(32, 22);
             this.btnBrowse.TabIndex = 2;
             this.btnBrowse.Text = "...";
+            // 
+            // chkZip
+            // 
+            this.chkZip.Location = new System.Drawing.Point(496, 9);
+            this.chkZip.Name = "chkZip";
+            this.chkZip.Size = new System.Drawing.Size(220, 20);
+            this.chkZip.TabIndex = 8;
+            this.chkZip.Text = "Into a zip file";
+            // 
+            // chkBackup
+            // 
+            this.chkBackup.Location = new System.Drawing.Point(496, 34);
+            this.chkBackup.Name = "chkBackup";
+            this.chkBackup.Size = new System.Drawing.Size(220, 20);
+            this.chkBackup.TabIndex = 9;
+            this.chkBackup.Text = "Back up originals before processing";
             // 
             // chkSameAsOriginal
             // 
@@ -192,6 +212,8 @@ namespace Evvevia
         private System.Windows.Forms.Label lblDestination;
         internal System.Windows.Forms.TextBox txtDestination;
         private System.Windows.Forms.Button btnBrowse;
+        internal System.Windows.Forms.CheckBox chkZip;
+        internal System.Windows.Forms.CheckBox chkBackup;
         private System.Windows.Forms.Label lblFormat;
         internal System.Windows.Forms.ComboBox cboFormat;
         private System.Windows.Forms.Label lblOverwrite;

@@ -21,10 +21,27 @@ namespace Evvevia
 			chkSameAsOriginal.CheckedChanged += delegate { txtDestination.Enabled = btnBrowse.Enabled = !chkSameAsOriginal.Checked; };
 			btnBrowse.Click += new EventHandler(btnBrowse_Click);
 			btnStart.Click += new EventHandler(btnStart_Click);
+			chkZip.CheckedChanged += new EventHandler(chkZip_CheckedChanged);
+		}
+
+		/// <summary>A zip destination is one file, named in the destination box.</summary>
+		private void chkZip_CheckedChanged(object sender, EventArgs e)
+		{
+			if (chkZip.Checked) chkSameAsOriginal.Checked = false;
+			chkSameAsOriginal.Enabled = !chkZip.Checked;
+			lblDestination.Text = chkZip.Checked ? "Zip file:" : "Destination folder:";
 		}
 
 		private void btnBrowse_Click(object sender, EventArgs e)
 		{
+			if (chkZip.Checked)
+			{
+				using (SaveFileDialog dialog = new SaveFileDialog { Filter = "Zip files|*.zip", FileName = txtDestination.Text })
+				{
+					if (dialog.ShowDialog(this) == DialogResult.OK) txtDestination.Text = dialog.FileName;
+				}
+				return;
+			}
 			using (FolderBrowserDialog dialog = new FolderBrowserDialog())
 			{
 				dialog.SelectedPath = txtDestination.Text;
@@ -38,7 +55,8 @@ namespace Evvevia
 			return new ProcessSettings
 			{
 				Photos = lstPhotos.Items,
-				DestinationType = FileOutputDestinationType.Folder,
+				DestinationType = chkZip.Checked ? FileOutputDestinationType.Zip : FileOutputDestinationType.Folder,
+				DestinationZipFileName = chkZip.Checked ? Path.GetFullPath(txtDestination.Text) : null,
 				DestinationFolder = txtDestination.Text,
 				DestinationFolderSameAsOriginal = chkSameAsOriginal.Checked,
 				OutputFormat = (OutputFormat)cboFormat.SelectedIndex,
@@ -76,6 +94,7 @@ namespace Evvevia
 			frm.OverwritePolicyToApply = (OverwritePolicy)cboOverwrite.SelectedIndex;
 			frm.AutoRotateForThumbnails = true;
 			frm.UseWICForThumbnails = false;
+			frm.CreateBackupsBeforeProcessing = chkBackup.Checked;
 			frm.ownerForm = this;
 			frm._operationSettings = settings;
 			return frm;

@@ -341,6 +341,16 @@ namespace Evvevia
 
             String sSaveToFolder = "";
 
+            // The originals are backed up before the first photo is processed, and before the
+            // zip temp folder below replaces DestinationFolder, so the saved profile is the user's.
+            if (CreateBackupsBeforeProcessing)
+            {
+                resizeprogrogressobj backupProgress = new resizeprogrogressobj();
+                backupProgress.Filename = CreatingBackupsResString;
+                bkgResizeWorker.ReportProgress(0, backupProgress);
+                BackupHelper.CreateBackupSet(_operationSettings, _operationSettings.Photos);
+            }
+
             // For zip output, processed files are first written into a new folder under the temp
             // path, named by a GUID so runs never share it. DestinationFolder on the shared
             // settings object is overwritten with that folder, so Processor writes there.

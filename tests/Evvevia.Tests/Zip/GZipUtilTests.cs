@@ -23,7 +23,7 @@ namespace Evvevia.Tests.Zip
 		[Fact]
 		public void DecompressToDirectory_WritesEveryStoredFileWithItsRelativePath()
 		{
-			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			string archive = dir + ".gz";
 			var big = new byte[100000];
 			new Random(1).NextBytes(big);
