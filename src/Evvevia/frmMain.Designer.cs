@@ -94,9 +94,9 @@ namespace Evvevia
             // 
             // chkBackup
             // 
-            this.chkBackup.Location = new System.Drawing.Point(496, 34);
+            this.chkBackup.Location = new System.Drawing.Point(496, 32);
             this.chkBackup.Name = "chkBackup";
-            this.chkBackup.Size = new System.Drawing.Size(220, 20);
+            this.chkBackup.Size = new System.Drawing.Size(220, 34);
             this.chkBackup.TabIndex = 9;
             this.chkBackup.Text = "Back up originals before processing";
             // 

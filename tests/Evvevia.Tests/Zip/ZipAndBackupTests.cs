@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using System.Xml.Serialization;
 using Evvevia.Lib;
 using Evvevia.Windows.Forms.OriginalImageListView;
@@ -43,26 +45,33 @@ namespace Evvevia.Tests.Zip
 			Directory.Delete(appData, true);
 		}
 
+		/// <summary>frmRestore's zip staging folders (temp\{guid}) that hold a file of this run.</summary>
 		private static string[] TempRunFolders()
 		{
-			return Directory.GetDirectories(Path.GetTempPath()).Where(d => Guid.TryParseExact(Path.GetFileName(d), "D", out _)).ToArray();
+			return Directory.GetDirectories(Path.GetTempPath()).Where(d => Guid.TryParseExact(Path.GetFileName(d), "D", out _) && File.Exists(Path.Combine(d, "a.jpg"))).ToArray();
 		}
 
-		/// <summary>Starts the run from the main window, as Start does, and waits for the end.</summary>
-		private static void Run(frmMain main)
+		/// <summary>
+		/// Starts the run from the main window, as Start does, and waits for the end; returns the
+		/// texts the progress label showed.
+		/// </summary>
+		private static List<string> Run(frmMain main)
 		{
+			var shown = new List<string>();
 			using (frmRestore frm = main.CreateProgressForm(main.CreateProcessSettings()))
 			{
+				Label progress = Field<Label>(frm, "lblProgress");
+				progress.TextChanged += delegate { shown.Add(progress.Text); };
 				frm.Show();
 				PumpUntil(() => Field<bool>(frm, "bInCloseState"));
-				Assert.Equal("Finished", Field<System.Windows.Forms.Label>(frm, "lblProgress").Text);
+				Assert.Equal("Finished", progress.Text);
 			}
+			return shown;
 		}
 
 		[Fact]
 		public void ZipDestination_LeavesOneZipOfTheProcessedFilesAndNoTempFolder()
 		{
-			string[] tempBefore = TempRunFolders();
 			frmMain main = new frmMain(photos);
 			main.chkZip.Checked = true;
 			main.txtDestination.Text = Path.Combine(output, "out.zip");
@@ -78,7 +87,7 @@ namespace Evvevia.Tests.Zip
 					Assert.Equal(ImageFormat.Png, img.RawFormat);
 				}
 			}
-			Assert.Equal(tempBefore, TempRunFolders());
+			Assert.Empty(TempRunFolders());
 		}
 
 		[Fact]
@@ -88,7 +97,7 @@ namespace Evvevia.Tests.Zip
 			main.chkBackup.Checked = true;
 			main.txtDestination.Text = output;
 
-			Run(main);
+			Assert.Contains("Creating backups...", Run(main));
 
 			string set = Path.Combine(appData, "GalsaTor", "Backup", "backupset-" + DateTime.UtcNow.ToString("yyyy-MM-dd"));
 			string profile = Directory.GetFiles(set, "*.profilebackup").Single();
