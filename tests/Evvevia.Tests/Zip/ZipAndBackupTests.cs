@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Evvevia.Lib;
@@ -53,18 +52,6 @@ namespace Evvevia.Tests.Zip
 		}
 
 		/// <summary>
-		/// Posts to the form's own thread, which the test pumps. Mono's
-		/// WindowsFormsSynchronizationContext posts to the thread that first made any control, which
-		/// may be another test's thread that pumps nothing.
-		/// </summary>
-		private sealed class FormContext : SynchronizationContext
-		{
-			private readonly Control form;
-			public FormContext(Control form) { this.form = form; }
-			public override void Post(SendOrPostCallback d, object state) { form.BeginInvoke(d, state); }
-		}
-
-		/// <summary>
 		/// Starts the run from the main window, as Start does, and waits for the end; returns the
 		/// texts the progress label showed.
 		/// </summary>
@@ -75,17 +62,7 @@ namespace Evvevia.Tests.Zip
 			{
 				Label progress = Field<Label>(frm, "lblProgress");
 				progress.TextChanged += delegate { shown.Add(progress.Text); };
-				SynchronizationContext previous = SynchronizationContext.Current;
-				frm.HandleCreated += delegate { SynchronizationContext.SetSynchronizationContext(new FormContext(frm)); };
-				try
-				{
-					frm.Show();
-					PumpUntil(() => Field<bool>(frm, "bInCloseState"));
-				}
-				finally
-				{
-					SynchronizationContext.SetSynchronizationContext(previous);
-				}
+				RunToCompletion(frm);
 				Assert.Equal("Finished", progress.Text);
 			}
 			return shown;
