@@ -9,26 +9,35 @@ namespace HeifSharp.Core.Container {
   public static class HeifContainer {
     // Just 'is this HEIF?' without materialising the whole item table.
     public static bool IsHeif(byte[] data) {
+      string major;
+      string[] compatible;
+      if (!TryReadBrands(data, out major, out compatible)) return false;
+      // AVIF files also list shared brands such as "mif1" and "miaf", so any AVIF brand anywhere
+      // rules the file out before the HEIF brands are looked at.
+      if (IsAvifBrand(major)) return false;
+      foreach (string brand in compatible) if (IsAvifBrand(brand)) return false;
+      if (IsHeifBrand(major)) return true;
+      foreach (string brand in compatible) if (IsHeifBrand(brand)) return true;
+      return false;
+    }
+
+    // The brands of the 'ftyp' box the file must open with; false when there is none.
+    static bool TryReadBrands(byte[] data, out string major, out string[] compatible) {
+      major = null;
+      compatible = null;
       if (data == null || data.Length < 12) return false;
-      // The file must open with an 'ftyp' box; bytes 4 to 7 hold the type of the first box. Twelve
-      // bytes cover the box header plus the major brand.
+      // Bytes 4 to 7 hold the type of the first box. Twelve bytes cover the box header plus the
+      // major brand.
       if (data[4] != 'f' || data[5] != 't' || data[6] != 'y' || data[7] != 'p') return false;
       try {
         BoxReader reader = new BoxReader(data);
         BoxHeader box = reader.ReadBoxHeader();
-        string major;
-        string[] compatible = ReadFileType(reader.Slice(box), out major);
-        // AVIF files also list shared brands such as "mif1" and "miaf", so any AVIF brand anywhere
-        // rules the file out before the HEIF brands are looked at.
-        if (IsAvifBrand(major)) return false;
-        foreach (string brand in compatible) if (IsAvifBrand(brand)) return false;
-        if (IsHeifBrand(major)) return true;
-        foreach (string brand in compatible) if (IsHeifBrand(brand)) return true;
+        compatible = ReadFileType(reader.Slice(box), out major);
+        return true;
       } catch (HeifFormatException) {
-        // Malformed boxes mean "not HEIF" here rather than an error.
+        // Malformed boxes mean "not this format" here rather than an error.
         return false;
       }
-      return false;
     }
 
     static bool IsHeifBrand(string brand) {
@@ -49,18 +58,11 @@ namespace HeifSharp.Core.Container {
     // The AVIF twin of IsHeif: any AVIF brand, major or compatible, makes the file AVIF. It also
     // works on the first bytes of a file alone.
     public static bool IsAvif(byte[] data) {
-      if (data == null || data.Length < 12) return false;
-      if (data[4] != 'f' || data[5] != 't' || data[6] != 'y' || data[7] != 'p') return false;
-      try {
-        BoxReader reader = new BoxReader(data);
-        BoxHeader box = reader.ReadBoxHeader();
-        string major;
-        string[] compatible = ReadFileType(reader.Slice(box), out major);
-        if (IsAvifBrand(major)) return true;
-        foreach (string brand in compatible) if (IsAvifBrand(brand)) return true;
-      } catch (HeifFormatException) {
-        return false;
-      }
+      string major;
+      string[] compatible;
+      if (!TryReadBrands(data, out major, out compatible)) return false;
+      if (IsAvifBrand(major)) return true;
+      foreach (string brand in compatible) if (IsAvifBrand(brand)) return true;
       return false;
     }
 
