@@ -101,7 +101,7 @@ namespace Evvevia.Windows.Forms.OriginalImageListView
             DateAccessed = fi.LastAccessTimeUtc;
             try
             {
-                using (Image img = Processor.LoadImage(FileName))
+                using (Image img = Processor.LoadImage(FileName, false))
                 {
                     Dimensions = img.Size;
                     Resolution = new SizeF(img.HorizontalResolution, img.VerticalResolution);

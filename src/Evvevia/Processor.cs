@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Forms;
 using Evvevia.Imaging;
 using Evvevia.Imaging.Format;
+using Evvevia.Imaging.Helpers;
 using Evvevia.Lib;
 using Evvevia.Windows.Forms.OriginalImageListView;
 using HeifSharp.Core;
@@ -92,7 +93,7 @@ namespace Evvevia
                     }
                 }
 
-                using (Bitmap source = LoadImage(fileName))
+                using (Bitmap source = LoadImage(fileName, true))
                 {
                     result.OriginalSize = source.Size;
                     SizeF dpi = (resolution.Width > 0 && resolution.Height > 0) ? resolution : new SizeF(source.HorizontalResolution, source.VerticalResolution);
@@ -126,18 +127,19 @@ namespace Evvevia
         /// Reads a photo. This is the one place a reader for a format plugs in, known by the
         /// file's first bytes: the codecs read WebP, AVIF and HEIF, System.Drawing reads BMP, JPEG,
         /// GIF, PNG and TIFF. Anything else, and a file of these formats that System.Drawing cannot
-        /// decode, throws InvalidDataException.
+        /// decode, throws InvalidDataException. With applyOrientation the photo is turned as its
+        /// orientation says, so it stands as it is shown.
         /// </summary>
-        internal static Bitmap LoadImage(string fileName)
+        internal static Bitmap LoadImage(string fileName, bool applyOrientation)
         {
             byte[] data = File.ReadAllBytes(fileName);
             if (HasSignature(data, 0, "RIFF") && HasSignature(data, 8, "WEBP"))
             {
-                return WebPBitmap.Load(fileName);
+                return WebPBitmap.Load(fileName, applyOrientation);
             }
             if (AVIFFormat.IsAvif(data))
             {
-                return (Bitmap)AVIFFormat.Load(data);
+                return (Bitmap)AVIFFormat.Load(data, applyOrientation);
             }
             if (HeifDecoder.IsHeif(data))
             {
@@ -151,7 +153,11 @@ namespace Evvevia
                 {
                     // The stream stays with the bitmap, which reads from it while it lives.
                     Bitmap bitmap = new Bitmap(new MemoryStream(data));
-                    if (bitmap.Width > 0 && bitmap.Height > 0) return bitmap;
+                    if (bitmap.Width > 0 && bitmap.Height > 0)
+                    {
+                        if (applyOrientation) WebPBitmap.ApplyOrientation(bitmap, ExifOrientation(data));
+                        return bitmap;
+                    }
                 }
                 catch (ArgumentException)
                 {
@@ -168,6 +174,30 @@ namespace Evvevia
                 if (d[offset + i] != signature[i]) return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The EXIF orientation of a JPEG (its "Exif" APP1 segment) or a TIFF (the file itself), 1
+        /// when there is none, read from the bytes: libgdiplus (Mono) gives no EXIF tags on a
+        /// bitmap read from a stream.
+        /// </summary>
+        private static int ExifOrientation(byte[] d)
+        {
+            int offset = 0, length = d.Length;
+            if (d[0] == 0xFF)
+            {
+                length = 0;
+                for (int i = 2; i + 4 < d.Length && d[i] == 0xFF && d[i + 1] != 0xDA; i += 2 + (d[i + 2] << 8 | d[i + 3]))
+                {
+                    if (d[i + 1] == 0xE1 && HasSignature(d, i + 4, "Exif"))
+                    {
+                        offset = i + 4;
+                        length = Math.Min((d[i + 2] << 8 | d[i + 3]) - 2, d.Length - offset);
+                        break;
+                    }
+                }
+            }
+            return new WebPSharp.Core.Metadata.WebPMetadata { ExifTags = WebPSharp.Core.Metadata.ExifReader.Read(d, offset, length) }.Orientation;
         }
 
         private static bool IsSystemDrawingFormat(byte[] d)
@@ -430,9 +460,9 @@ namespace Evvevia
         /// ReverseWidthAndHeightForOrientation the box is turned to the photo's orientation.
         /// Then Factor fits the photo inside the box (or stretches it to the box when the aspect
         /// ratio is not kept), FitExact fits it inside a canvas of the box padded with
-        /// PaddingBackColor at FitAtPosition, CropFull scales it to cover the box and CropSize
-        /// keeps it at its size, both cutting the box at CropXYPosition or, when
-        /// UseCustomCropXYCoordinates, from CustomCropXYCoordinates. DoNotEnlargeIfSmaller
+        /// PaddingBackColor at FitAtPosition, CropFull scales it to cover the box and cuts it at
+        /// CropXYPosition or, when UseCustomCropXYCoordinates, from CustomCropXYCoordinates, and
+        /// CropSize keeps it at its size and cuts the box from its middle. DoNotEnlargeIfSmaller
         /// limits every scale to 1, so crops and boxes never exceed the photo.
         /// </summary>
         internal static ResizePlan Plan(Size photoSize, ResizeSettings settings, SizeF dpi)
@@ -453,7 +483,7 @@ namespace Evvevia
                     bool horizontal = settings.SideType == ResizeBySideType.Width
                         || (settings.SideType == ResizeBySideType.LargestSide && w >= h)
                         || (settings.SideType == ResizeBySideType.SmallestSide && w < h);
-                    double side = ToPixels(settings.CustomSide, settings.SideMeasurementType, horizontal ? dpi.Width : dpi.Height);
+                    double side = DimensionsHelper.ConvertMeasurementValueToPixels(settings.CustomSide, (int)(horizontal ? dpi.Width : dpi.Height), settings.SideMeasurementType);
                     scale = side / (horizontal ? w : h);
                 }
                 return Scaled(photoSize, Limit(scale, settings));
@@ -470,7 +500,7 @@ namespace Evvevia
                 }
                 else
                 {
-                    box = new SizeF((float)ToPixels(settings.Width, settings.MeasurementType, dpi.Width), (float)ToPixels(settings.Height, settings.MeasurementType, dpi.Height));
+                    box = new SizeF(DimensionsHelper.ConvertMeasurementValueToPixels(settings.Width, (int)dpi.Width, settings.MeasurementType), DimensionsHelper.ConvertMeasurementValueToPixels(settings.Height, (int)dpi.Height, settings.MeasurementType));
                 }
             }
             else
@@ -530,9 +560,9 @@ namespace Evvevia
                     int sw = Math.Max(1, (int)Math.Round(w * scale));
                     int sh = Math.Max(1, (int)Math.Round(h * scale));
                     int cw = Math.Min(bw, sw), ch = Math.Min(bh, sh);
-                    Point at = settings.UseCustomCropXYCoordinates
+                    Point at = mode == ResizeMode.CropFull && settings.UseCustomCropXYCoordinates
                         ? new Point(Math.Max(0, Math.Min(settings.CustomCropXYCoordinates.X, sw - cw)), Math.Max(0, Math.Min(settings.CustomCropXYCoordinates.Y, sh - ch)))
-                        : Anchor(settings.CropXYPosition, sw - cw, sh - ch);
+                        : Anchor(mode == ResizeMode.CropFull ? settings.CropXYPosition : AnchorPosition.Center, sw - cw, sh - ch);
                     return new ResizePlan
                     {
                         Size = new Size(cw, ch),
@@ -551,7 +581,7 @@ namespace Evvevia
                         }
                         return new ResizePlan { Size = new Size(bw, bh), Source = new RectangleF(0, 0, w, h), Destination = new Rectangle(0, 0, bw, bh) };
                     }
-                    return Scaled(photoSize, Limit(Math.Min((double)bw / w, (double)bh / h), settings));
+                    return Scaled(photoSize, Limit(Math.Min(box.Width / w, box.Height / h), settings));
                 }
             }
         }
@@ -565,20 +595,6 @@ namespace Evvevia
         private static double Limit(double scale, ResizeSettings settings)
         {
             return settings.DoNotEnlargeIfSmaller ? Math.Min(scale, 1.0) : scale;
-        }
-
-        /// <summary>
-        /// A length in unit as pixels at dpi dots per inch (pixels stay as they are).
-        /// </summary>
-        private static double ToPixels(decimal value, ResizeMeasurement unit, float dpi)
-        {
-            switch (unit)
-            {
-                case ResizeMeasurement.cm: return (double)value / 2.54 * dpi;
-                case ResizeMeasurement.inches: return (double)value * dpi;
-                case ResizeMeasurement.mm: return (double)value / 25.4 * dpi;
-                default: return (double)value;
-            }
         }
 
         /// <summary>

@@ -14,17 +14,17 @@ namespace Evvevia.Windows.Forms
     public static class ThumbnailExtractor
     {
         private const int ExifThumbnailData = 0x501B;
-        private const int ExifOrientation = 0x0112;
 
         /// <summary>
         /// A thumbnail of the photo that fits in size, keeping the aspect ratio, read through
-        /// Processor's loaders. With autoRotate the EXIF orientation is applied. useWIC asks for
+        /// Processor's loaders, which turn the photo as its orientation says with autoRotate; an
+        /// embedded thumbnail is turned by the photo's EXIF orientation. useWIC asks for
         /// the Windows Imaging Component, which System.Drawing does not reach; the photo is
         /// decoded the same way either way.
         /// </summary>
         public static Image FromFile(string filename, Size size, UseEmbeddedThumbnails useEmbedded, bool autoRotate, bool useWIC)
         {
-            using (Bitmap source = Processor.LoadImage(filename))
+            using (Bitmap source = Processor.LoadImage(filename, autoRotate))
             {
                 Image picture = source;
                 Image embedded = null;
@@ -53,29 +53,11 @@ namespace Evvevia.Windows.Forms
                 }
                 if (embedded != null) embedded.Dispose();
 
-                if (autoRotate && Array.IndexOf(source.PropertyIdList, ExifOrientation) >= 0)
+                if (autoRotate && picture == embedded)
                 {
-                    thumbnail.RotateFlip(OrientationToRotateFlip(BitConverter.ToUInt16(source.GetPropertyItem(ExifOrientation).Value, 0)));
+                    WebPSharp.Core.WebPBitmap.ApplyOrientation(thumbnail, WebPSharp.Core.WebPBitmap.GetOrientation(source));
                 }
                 return thumbnail;
-            }
-        }
-
-        /// <summary>
-        /// The turn and flip that shows a photo upright for EXIF orientation 1 to 8.
-        /// </summary>
-        private static RotateFlipType OrientationToRotateFlip(int orientation)
-        {
-            switch (orientation)
-            {
-                case 2: return RotateFlipType.RotateNoneFlipX;
-                case 3: return RotateFlipType.Rotate180FlipNone;
-                case 4: return RotateFlipType.RotateNoneFlipY;
-                case 5: return RotateFlipType.Rotate90FlipX;
-                case 6: return RotateFlipType.Rotate90FlipNone;
-                case 7: return RotateFlipType.Rotate270FlipX;
-                case 8: return RotateFlipType.Rotate270FlipNone;
-                default: return RotateFlipType.RotateNoneFlipNone;
             }
         }
     }

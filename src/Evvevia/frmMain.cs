@@ -121,6 +121,12 @@ namespace Evvevia
 				MessageBox.Show(this, "Choose a destination folder.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
 				return;
 			}
+			string outOfRange = ctlResize.DimensionsOutOfRangeText();
+			if (outOfRange != null)
+			{
+				MessageBox.Show(this, outOfRange, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
 			using (frmRestore frm = CreateProgressForm(CreateProcessSettings()))
 			{
 				frm.ShowDialog(this);

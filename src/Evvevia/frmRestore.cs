@@ -369,6 +369,8 @@ namespace Evvevia
             {
                 if (bkgResizeWorker.CancellationPending)
                 {
+                    // The photos not reached count as not processed.
+                    nNumberSkippeed += nPhotosCount - nPhotoIndex;
                     break;
                 }
 
@@ -477,9 +479,14 @@ namespace Evvevia
                         {
                            
                             ZipUtil zip = new ZipUtil();
-                            bool bZipSuccess = zip.CreateZipFromFolder(sSaveToFolder, Path.GetDirectoryName( _operationSettings.DestinationZipFileName), Path.GetFileName(_operationSettings.DestinationZipFileName));
-
-                            Directory.Delete(sSaveToFolder, true);
+                            try
+                            {
+                                bool bZipSuccess = zip.CreateZipFromFolder(sSaveToFolder, Path.GetDirectoryName( _operationSettings.DestinationZipFileName), Path.GetFileName(_operationSettings.DestinationZipFileName));
+                            }
+                            finally
+                            {
+                                Directory.Delete(sSaveToFolder, true);
+                            }
                         }
                     }
                 }
@@ -596,6 +603,8 @@ namespace Evvevia
             else
             {
                 ProgramHelper.LogException(e.Error);
+                // The run failed as a whole (e.g. the zip could not be written): a processing error.
+                nNumberProcessingErrors++;
                 if (!formclosing)
                 {           
                     prgResizeProgress.State = ProgressBarState.Error;

@@ -20,6 +20,7 @@ namespace Evvevia.View_controls
         private bool m_bIsStartup = true;
         private bool bIsExpanded = true;
         private Evvevia.Imaging.ResizeMode mResizeMode = Evvevia.Imaging.ResizeMode.Factor;
+        private Evvevia.Imaging.ResizeMode mHostMode = Evvevia.Imaging.ResizeMode.Factor;
         private ResizeOptionType _resizeOption = ResizeOptionType.Resize;
 
         // Heights UpdateView gives each mode when expanded, and the collapsed height;
@@ -60,6 +61,7 @@ namespace Evvevia.View_controls
             radPresetResize.CheckedChanged += new EventHandler(radResize_CheckedChanged);
             radSideResize.CheckedChanged += new EventHandler(radResize_CheckedChanged);
             chkResizeToFit.CheckedChanged += new EventHandler(chkResizeToFit_CheckedChanged);
+            chkMaintainAspectRatio.CheckedChanged += new EventHandler(chkMaintainAspectRatio_CheckedChanged);
             cboPresets.SelectedIndexChanged += new EventHandler(cboPresets_SelectedIndexChanged);
             cboMeasurement.SelectedIndexChanged += new EventHandler(cboMeasurement_SelectedIndexChanged);
             cboSideMeasurementUnit.SelectedIndexChanged += new EventHandler(cboSideMeasurementUnit_SelectedIndexChanged);
@@ -82,19 +84,20 @@ namespace Evvevia.View_controls
             get { return CreateResizeSettingsFromControls(); }
             set
             {
-                PopulateViewControlsFromSettings(value);
                 m_bIsStartup = true;
-                if (mResizeMode == Evvevia.Imaging.ResizeMode.SideSize) radSideResize.Checked = true;
+                Evvevia.Imaging.ResizeMode mode = value == null ? Evvevia.Imaging.ResizeMode.Factor : value.ResizeMode;
+                if (mode == Evvevia.Imaging.ResizeMode.SideSize) radSideResize.Checked = true;
                 else if (radSideResize.Checked) radCustomResize.Checked = true;
-                chkResizeToFit.Checked = mResizeMode == Evvevia.Imaging.ResizeMode.FitExact;
-                m_bIsStartup = false;
-                RefreshView();
+                chkResizeToFit.Checked = mode == Evvevia.Imaging.ResizeMode.FitExact;
+                PopulateViewControlsFromSettings(value);
+                LayoutPanels();
             }
         }
 
         /// <summary>
-        /// The resize mode. The side radio button gives SideSize and the resize to fit check box
-        /// FitExact; the host sets Factor, CropSize or CropFull.
+        /// The resize mode. The side radio button gives SideSize, the resize to fit check box
+        /// FitExact and the maintain aspect ratio check box, unticked, Stretch; the host sets
+        /// Factor, CropSize or CropFull.
         /// </summary>
         public Evvevia.Imaging.ResizeMode SelectedMode
         {
@@ -107,6 +110,7 @@ namespace Evvevia.View_controls
                 chkResizeToFit.Checked = value == Evvevia.Imaging.ResizeMode.FitExact;
                 m_bIsStartup = false;
                 mResizeMode = value;
+                mHostMode = value;
                 RefreshView();
             }
         }
@@ -242,6 +246,25 @@ namespace Evvevia.View_controls
         }
 
         /// <summary>
+        /// The out-of-range text with the width and height filled in when the size the panel
+        /// gives has no pixels (a width, height or side of 0), else null.
+        /// </summary>
+        public string DimensionsOutOfRangeText()
+        {
+            ResizeSettings settings = CreateResizeSettingsFromControls();
+            decimal width = settings.Width, height = settings.Height;
+            if (mResizeMode == Evvevia.Imaging.ResizeMode.SideSize) width = height = settings.SideMeasurementType == ResizeMeasurement.Percentage ? settings.PercentSide : settings.CustomSide;
+            else if (settings.PresetType != PresetOptionType.Small) return null;
+            else if (settings.MeasurementType == ResizeMeasurement.Percentage)
+            {
+                width = settings.PercentWidth;
+                height = settings.PercentHeight;
+            }
+            if (width > 0 && height > 0) return null;
+            return g_sDimensionsOutOfRange.Replace("{width}", width.ToString()).Replace("{height}", height.ToString());
+        }
+
+        /// <summary>
         /// Sets an up-down, widening its range when the value lies outside it.
         /// </summary>
         private static void SetValue(NumericUpDown upDown, decimal value)
@@ -285,7 +308,8 @@ namespace Evvevia.View_controls
 
         /// <summary>
         /// The three radio buttons re-flow through the Enable* methods; the side one sets SideSize,
-        /// and leaving it goes back to Factor, or FitExact when resize to fit is checked.
+        /// and leaving it goes back to the crop mode the host chose, else to Factor, or FitExact
+        /// when resize to fit is checked.
         /// </summary>
         private void radResize_CheckedChanged(object sender, EventArgs e)
         {
@@ -295,7 +319,8 @@ namespace Evvevia.View_controls
             EnableSideResize(radSideResize.Checked);
             if (m_bIsStartup) return;
             if (radSideResize.Checked) mResizeMode = Evvevia.Imaging.ResizeMode.SideSize;
-            else if (mResizeMode == Evvevia.Imaging.ResizeMode.SideSize) mResizeMode = chkResizeToFit.Checked ? Evvevia.Imaging.ResizeMode.FitExact : Evvevia.Imaging.ResizeMode.Factor;
+            else if (mResizeMode == Evvevia.Imaging.ResizeMode.SideSize) mResizeMode = (mHostMode == Evvevia.Imaging.ResizeMode.CropSize || mHostMode == Evvevia.Imaging.ResizeMode.CropFull) ? mHostMode
+                : chkResizeToFit.Checked ? Evvevia.Imaging.ResizeMode.FitExact : Evvevia.Imaging.ResizeMode.Factor;
             RefreshView();
         }
 
@@ -306,6 +331,19 @@ namespace Evvevia.View_controls
             {
                 mResizeMode = chkResizeToFit.Checked ? Evvevia.Imaging.ResizeMode.FitExact : Evvevia.Imaging.ResizeMode.Factor;
                 RefreshView();
+            }
+        }
+
+        /// <summary>
+        /// In a plain resize, an unticked box stretches the photo to the size (Stretch); ticked,
+        /// it keeps the aspect ratio (Factor).
+        /// </summary>
+        private void chkMaintainAspectRatio_CheckedChanged(object sender, EventArgs e)
+        {
+            if (m_bIsStartup) return;
+            if (mResizeMode == Evvevia.Imaging.ResizeMode.Factor || mResizeMode == Evvevia.Imaging.ResizeMode.Stretch)
+            {
+                mResizeMode = chkMaintainAspectRatio.Checked ? Evvevia.Imaging.ResizeMode.Factor : Evvevia.Imaging.ResizeMode.Stretch;
             }
         }
 
@@ -376,23 +414,23 @@ namespace Evvevia.View_controls
             pnlMainResizeControls.Width = 300;
 
             pnlCustomResize.Bounds = new Rectangle(20, 0, 280, 42);
-            lblWidth.Bounds = new Rectangle(0, 0, 64, 15);
-            lblHeight.Bounds = new Rectangle(70, 0, 64, 15);
+            lblWidth.Bounds = new Rectangle(0, 0, 56, 15);
+            lblHeight.Bounds = new Rectangle(60, 0, 56, 15);
             lblof.Visible = false;
-            updCustomWidth.Bounds = new Rectangle(0, 16, 64, 22);
-            updPercentWidth.Bounds = new Rectangle(0, 16, 64, 22);
-            updCustomHeight.Bounds = new Rectangle(70, 16, 64, 22);
-            updPercentHeight.Bounds = new Rectangle(70, 16, 64, 22);
-            cboMeasurement.Bounds = new Rectangle(140, 15, 138, 25);
+            updCustomWidth.Bounds = new Rectangle(0, 16, 56, 22);
+            updPercentWidth.Bounds = new Rectangle(0, 16, 56, 22);
+            updCustomHeight.Bounds = new Rectangle(60, 16, 56, 22);
+            updPercentHeight.Bounds = new Rectangle(60, 16, 56, 22);
+            cboMeasurement.Bounds = new Rectangle(120, 15, 160, 25);
 
             pnlPresetResize.Bounds = new Rectangle(20, 0, 280, 27);
             cboPresets.Bounds = new Rectangle(0, 2, 278, 25);
 
-            pnlSideResize.Bounds = new Rectangle(20, 0, 280, 27);
-            cboSideChoice.Bounds = new Rectangle(0, 1, 100, 25);
-            updCustomSide.Bounds = new Rectangle(104, 2, 70, 22);
-            updPercentSide.Bounds = new Rectangle(104, 2, 70, 22);
-            cboSideMeasurementUnit.Bounds = new Rectangle(178, 1, 100, 25);
+            pnlSideResize.Bounds = new Rectangle(20, 0, 280, 53);
+            cboSideChoice.Bounds = new Rectangle(0, 1, 110, 25);
+            updCustomSide.Bounds = new Rectangle(0, 28, 70, 22);
+            updPercentSide.Bounds = new Rectangle(0, 28, 70, 22);
+            cboSideMeasurementUnit.Bounds = new Rectangle(74, 27, 160, 25);
             lblSideAspectRatioAlways.Visible = false;
 
             chkResizeToFit.CheckAlign = ContentAlignment.MiddleLeft;

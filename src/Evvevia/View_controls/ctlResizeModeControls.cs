@@ -283,6 +283,7 @@ namespace Evvevia.View_controls
 
             // The view is refreshed once, after every value has been set.
             UpdateView();
+            chkMaintainAspectRatio.Checked = mResizeMode != Evvevia.Imaging.ResizeMode.Stretch;
             m_bIsStartup = false;
         }
 

@@ -5,6 +5,7 @@ using System.IO;
 using Evvevia.Imaging;
 using AvifSharp.Core;
 using Evvevia.Imaging.Format;
+using Evvevia.Windows.Forms;
 using HeifSharp.Core;
 using WebPSharp.Core;
 using Xunit;
@@ -85,6 +86,26 @@ namespace Evvevia.Tests.App
 			AvifImage written = AvifDecoder.Decode(File.ReadAllBytes(Path.Combine(folder, "out", "photo.avif")));
 			Assert.Equal(20, written.Width);
 			Assert.Equal(10, written.Height);
+		}
+
+		/// <summary>
+		/// Photos stored turned (EXIF orientation 6, AVIF irot) come out and show in the progress
+		/// dialog as they are shown: upright.
+		/// </summary>
+		[Theory]
+		[InlineData("App", "turned.jpg", 10, 20)]
+		[InlineData("WebP", "exif.webp", 15, 20)]
+		[InlineData("Avif", "exif.avif", 8, 16)]
+		public void TurnedPhoto_IsWrittenAndThumbnailedUpright(string fixtures, string name, int width, int height)
+		{
+			string photo = Path.Combine(folder, name);
+			File.Copy(Path.Combine("Fixtures", fixtures, name), photo);
+
+			Assert.Equal(new Size(width, height), ProcessAtHalfSize(photo));
+			using (Image thumbnail = ThumbnailExtractor.FromFile(photo, new Size(100, 100), UseEmbeddedThumbnails.Auto, true, false))
+			{
+				Assert.True(thumbnail.Height > thumbnail.Width);
+			}
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -6,7 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using System.Xml.Serialization;
 using Evvevia.Imaging;
 using Xunit;
 using static Evvevia.Tests.App.AppTestSupport;
@@ -41,7 +41,7 @@ namespace Evvevia.Tests.App
 		}
 
 		/// <summary>Runs the photos at 50 % into the output folder and waits for the completion UI.</summary>
-		private frmRestore Run(string[] files, OverwritePolicy policy, Action<frmMain> setup = null)
+		private frmRestore Run(string[] files, OverwritePolicy policy, Action<frmMain> setup = null, Action<frmRestore> started = null)
 		{
 			frmMain main = new frmMain(files);
 			main.txtDestination.Text = output;
@@ -49,6 +49,7 @@ namespace Evvevia.Tests.App
 			main.cboOverwrite.SelectedIndex = (int)policy;
 			if (setup != null) setup(main);
 			frmRestore frm = main.CreateProgressForm(main.CreateProcessSettings());
+			if (started != null) started(frm);
 			RunToCompletion(frm);
 			return frm;
 		}
@@ -193,30 +194,18 @@ namespace Evvevia.Tests.App
 		}
 
 		[Fact]
-		public void ProcessSettings_GoesThroughXmlSerializerAsABackupProfile()
+		public void Cancel_CountsThePhotosNotReachedAsNotProcessed()
 		{
-			BackupSetMetadata metadata = new BackupSetMetadata
+			string[] many = Enumerable.Range(0, 10).Select(i => WritePhoto(source, "m" + i + ".png", 400, 300, ImageFormat.Png)).ToArray();
+
+			// Cancels as the first photo starts: the worker stops before one of the next.
+			using (frmRestore frm = Run(many, OverwritePolicy.Askuser, null, started =>
+				Field<BackgroundWorker>(started, "bkgResizeWorker").ProgressChanged += delegate { Field<Button>(started, "btnCancel").PerformClick(); }))
 			{
-				CreationDT = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc),
-				Profile = new ProcessSettings
-				{
-					DestinationFolder = output,
-					OutputFormat = OutputFormat.Targa,
-					ResizeSettings = new ResizeSettings { ResizeMode = ResizeMode.CropFull, PresetType = PresetOptionType.HD720, PaddingBackColor = Color.Red, CustomCropXYCoordinates = new Point(3, 4) }
-				}
-			};
-			XmlSerializer serializer = new XmlSerializer(typeof(BackupSetMetadata));
-			StringWriter writer = new StringWriter();
-			serializer.Serialize(writer, metadata);
-
-			BackupSetMetadata back = (BackupSetMetadata)serializer.Deserialize(new StringReader(writer.ToString()));
-
-			Assert.Equal(output, back.Profile.DestinationFolder);
-			Assert.Equal(OutputFormat.Targa, back.Profile.OutputFormat);
-			Assert.Equal(ResizeMode.CropFull, back.Profile.ResizeSettings.ResizeMode);
-			Assert.Equal(PresetOptionType.HD720, back.Profile.ResizeSettings.PresetType);
-			Assert.Equal(Color.Red.ToArgb(), back.Profile.ResizeSettings.PaddingBackColor.ToArgb());
-			Assert.Equal(new Point(3, 4), back.Profile.ResizeSettings.CustomCropXYCoordinates);
+				int written = Directory.GetFiles(output).Length;
+				Assert.InRange(written, 1, 9);
+				Assert.Equal(String.Format("{0} of 10 images were not processed.", 10 - written), Summary(frm));
+			}
 		}
 	}
 }

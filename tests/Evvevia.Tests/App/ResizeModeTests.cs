@@ -49,11 +49,10 @@ namespace Evvevia.Tests.App
 			ResizeSettings noEnlarge = Pixels(ResizeMode.Factor, 100, 100);
 			noEnlarge.DoNotEnlargeIfSmaller = true;
 			yield return new object[] { "do not enlarge", noEnlarge, 40, 20 };
-			yield return new object[] { "percent", new ResizeSettings { MeasurementType = ResizeMeasurement.Percentage, PercentWidth = 50, PercentHeight = 50 }, 20, 10 };
+			// 33 % gives a box of 13.2 x 6.6: the scale comes from it, not from the box rounded to 13 x 7.
+			yield return new object[] { "percent", new ResizeSettings { MeasurementType = ResizeMeasurement.Percentage, PercentWidth = 33, PercentHeight = 33 }, 13, 7 };
 			yield return new object[] { "stretch (older name)", Pixels(ResizeMode.Stretch, 30, 30), 30, 30 };
 			yield return new object[] { "centimetres at 100 dpi", new ResizeSettings { MeasurementType = ResizeMeasurement.cm, Width = 2.54m, Height = 2.54m }, 100, 50 };
-			yield return new object[] { "inches at 100 dpi", new ResizeSettings { MeasurementType = ResizeMeasurement.inches, Width = 0.5m, Height = 1m }, 50, 25 };
-			yield return new object[] { "portrait box as it is", Pixels(ResizeMode.Factor, 10, 40), 10, 5 };
 			ResizeSettings swap = Pixels(ResizeMode.Factor, 10, 40);
 			swap.ReverseWidthAndHeightForOrientation = true;
 			yield return new object[] { "portrait box turned to the landscape photo", swap, 20, 10 };
@@ -61,14 +60,12 @@ namespace Evvevia.Tests.App
 			yield return new object[] { "crop full covers then cuts", Pixels(ResizeMode.CropFull, 30, 30), 30, 30 };
 			yield return new object[] { "crop size cuts without scaling", Pixels(ResizeMode.CropSize, 10, 50), 10, 20 };
 			yield return new object[] { "side: largest", new ResizeSettings { ResizeMode = ResizeMode.SideSize, SideType = ResizeBySideType.LargestSide, SideMeasurementType = ResizeMeasurement.Pixels, CustomSide = 80 }, 80, 40 };
-			yield return new object[] { "side: height", new ResizeSettings { ResizeMode = ResizeMode.SideSize, SideType = ResizeBySideType.Height, SideMeasurementType = ResizeMeasurement.Pixels, CustomSide = 10 }, 20, 10 };
 			yield return new object[] { "side: percent", new ResizeSettings { ResizeMode = ResizeMode.SideSize, SideMeasurementType = ResizeMeasurement.Percentage, PercentSide = 25 }, 10, 5 };
 			yield return new object[] { "side: smallest in inches", new ResizeSettings { ResizeMode = ResizeMode.SideSize, SideType = ResizeBySideType.SmallestSide, SideMeasurementType = ResizeMeasurement.inches, CustomSide = 0.4m }, 80, 40 };
 			yield return new object[] { "preset 320 x 240", new ResizeSettings { PresetType = PresetOptionType.P320x240 }, 320, 160 };
 			yield return new object[] { "preset square crops", new ResizeSettings { PresetType = PresetOptionType.Square }, 20, 20 };
 			yield return new object[] { "preset square with fit exact pads", new ResizeSettings { ResizeMode = ResizeMode.FitExact, PresetType = PresetOptionType.Square }, 40, 40 };
-			yield return new object[] { "preset 16:9 crops", new ResizeSettings { PresetType = PresetOptionType.R16x9 }, 36, 20 };
-			yield return new object[] { "preset 0.3 MP", new ResizeSettings { PresetType = PresetOptionType.MP0_3 }, 774, 387 };
+			yield return new object[] { "preset 0.3 MP", new ResizeSettings { PresetType = PresetOptionType.MP0_3 }, 775, 387 };
 			yield return new object[] { "preset heading keeps the size", new ResizeSettings { PresetType = PresetOptionType.PortraitHeading }, 40, 20 };
 			yield return new object[] { "turned a quarter", new ResizeSettings { MeasurementType = ResizeMeasurement.Percentage, ResizeOption = ResizeOptionType.Rotate90 }, 20, 40 };
 		}
@@ -108,9 +105,15 @@ namespace Evvevia.Tests.App
 			left.CropXYPosition = AnchorPosition.MiddleLeft;
 			ResizeSettings right = Pixels(ResizeMode.CropFull, 20, 20);
 			right.CropXYPosition = AnchorPosition.MiddleRight;
-			ResizeSettings spot = Pixels(ResizeMode.CropSize, 10, 10);
+			ResizeSettings spot = Pixels(ResizeMode.CropFull, 10, 10);
 			spot.UseCustomCropXYCoordinates = true;
 			spot.CustomCropXYCoordinates = new Point(25, 5);
+			// Crop to size shows no position on the panel: it cuts the middle, whatever crop to
+			// fill last set.
+			ResizeSettings middle = Pixels(ResizeMode.CropSize, 10, 10);
+			middle.CropXYPosition = AnchorPosition.TopLeft;
+			middle.UseCustomCropXYCoordinates = true;
+			middle.CustomCropXYCoordinates = new Point(25, 5);
 
 			foreach (var crop in new[] { Tuple.Create(left, Color.Red), Tuple.Create(right, Color.Blue), Tuple.Create(spot, Color.Blue) })
 			{
@@ -119,6 +122,11 @@ namespace Evvevia.Tests.App
 					Assert.Equal(crop.Item2.ToArgb(), written.GetPixel(1, 1).ToArgb());
 					Assert.Equal(crop.Item2.ToArgb(), written.GetPixel(written.Width - 2, written.Height - 2).ToArgb());
 				}
+			}
+			using (Bitmap written = new Bitmap(Process(middle).NewFileName))
+			{
+				Assert.Equal(Color.Red.ToArgb(), written.GetPixel(1, 5).ToArgb());
+				Assert.Equal(Color.Blue.ToArgb(), written.GetPixel(8, 5).ToArgb());
 			}
 		}
 

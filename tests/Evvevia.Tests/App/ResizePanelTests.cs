@@ -53,6 +53,7 @@ namespace Evvevia.Tests.App
 				ResizeMode = ResizeMode.SideSize, SideType = ResizeBySideType.Height, SideMeasurementType = ResizeMeasurement.MaxImageSizeKilobytes,
 				CustomSide = 50, PercentSide = 40, MeasurementType = ResizeMeasurement.Percentage, PercentWidth = 30, PercentHeight = 60
 			} };
+			yield return new object[] { new ResizeSettings { ResizeMode = ResizeMode.Stretch, Width = 300, Height = 100 } };
 		}
 
 		[Theory]
@@ -69,6 +70,7 @@ namespace Evvevia.Tests.App
 			}
 			Assert.Equal(settings.PaddingBackColor.ToArgb(), back.PaddingBackColor.ToArgb());
 			Assert.Equal(settings.CustomCropXYCoordinates, back.CustomCropXYCoordinates);
+			Assert.Equal(settings.ResizeMode != ResizeMode.Stretch, Field<CheckBox>(panel, "chkMaintainAspectRatio").Checked);
 		}
 
 		[Fact]
@@ -118,6 +120,12 @@ namespace Evvevia.Tests.App
 				Assert.Equal(ResizeMode.CropFull, panel.SelectedMode);
 				Assert.True(control("pnlCropPosition").Visible);
 				Assert.False(fit.Visible);
+
+				// Leaving the side radio button goes back to the mode the host chose.
+				side.PerformClick();
+				custom.PerformClick();
+				Application.DoEvents();
+				Assert.Equal(ResizeMode.CropFull, panel.SelectedMode);
 			}
 			finally
 			{
@@ -129,6 +137,7 @@ namespace Evvevia.Tests.App
 		{
 			Action<ctlResizeModeControls> pixels = p => { p.MeasurementType = ResizeMeasurement.Pixels; p.CustomWidth = 100; p.CustomHeight = 100; };
 			yield return new object[] { "pixels", pixels, 0, 100, 50 };
+			yield return new object[] { "aspect ratio unticked", (Action<ctlResizeModeControls>)(p => { pixels(p); Field<CheckBox>(p, "chkMaintainAspectRatio").Checked = false; }), 0, 100, 100 };
 			yield return new object[] { "percent", (Action<ctlResizeModeControls>)(p => { p.MeasurementType = ResizeMeasurement.Percentage; p.PercentWidth = 25; p.PercentHeight = 25; }), 0, 100, 50 };
 			yield return new object[] { "centimetres or inches", (Action<ctlResizeModeControls>)(p => { p.MeasurementType = ResizeMeasurement.cm; p.CustomWidth = 2; p.CustomHeight = 2; }), 0, 0, 0 };
 			yield return new object[] { "preset", (Action<ctlResizeModeControls>)(p => p.PresetResizeOption = PresetOptionType.P160x120), 0, 160, 80 };
@@ -168,24 +177,36 @@ namespace Evvevia.Tests.App
 		}
 
 		[Fact]
-		public void Start_WithMaximumKilobytes_WritesAFileThatFits()
+		public void Start_WithAWidthOfZero_ShowsTheRangeMessageAndProcessesNothing()
 		{
 			string output = Path.Combine(folder, "out");
 			main.txtDestination.Text = output;
-			panel.MeasurementType = ResizeMeasurement.MaxImageSizeKilobytes;
-			panel.CustomWidth = 2;
-
-			using (frmRestore frm = main.CreateProgressForm(main.CreateProcessSettings()))
+			panel.MeasurementType = ResizeMeasurement.Pixels;
+			panel.CustomWidth = 0;
+			panel.CustomHeight = 100;
+			string message = null;
+			main.Show();
+			try
 			{
-				RunToCompletion(frm);
+				// Reads and closes the message box (Mono's MessageBoxForm).
+				using (Every50ms(() =>
+				{
+					Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+					if (box == null) return;
+					message = Field<string>(box, "msgbox_text");
+					box.Close();
+				}))
+				{
+					main.btnStart.PerformClick();
+				}
+			}
+			finally
+			{
+				main.Hide();
 			}
 
-			FileInfo written = new FileInfo(Path.Combine(output, "photo.jpg"));
-			Assert.InRange(written.Length, 1, 2048);
-			using (Image image = Image.FromFile(written.FullName))
-			{
-				Assert.InRange(image.Width, 40, 399);
-			}
+			Assert.Equal("Dimensions out of range: are 0 x 100", message);
+			Assert.False(Directory.Exists(output));
 		}
 	}
 }

@@ -90,6 +90,23 @@ namespace Evvevia.Tests.Zip
 		}
 
 		[Fact]
+		public void ZipThatCannotBeWritten_ShowsAProcessingErrorAndLeavesNoTempFolder()
+		{
+			frmMain main = new frmMain(photos);
+			main.chkZip.Checked = true;
+			main.txtDestination.Text = output;
+
+			using (frmRestore frm = main.CreateProgressForm(main.CreateProcessSettings()))
+			{
+				RunToCompletion(frm);
+				Label result = Field<Label>(frm, "lblResult");
+				Assert.EndsWith("There were processing errors: see the details.", result.Text);
+				Assert.Equal(Color.Red, result.ForeColor);
+			}
+			Assert.Empty(TempRunFolders());
+		}
+
+		[Fact]
 		public void BackupsBeforeProcessing_WriteTheProfileAndOneZipPerPhotoWithItsMetadataAsComment()
 		{
 			frmMain main = new frmMain(photos);
