@@ -120,7 +120,7 @@ namespace WebPSharp.Core.Encoders
 		}
 
 		// All fourteen predictor functions of VP8L.
-		static uint Predict(int mode, uint[] pixels, int index, int x, int y, int width)
+		internal static uint Predict(int mode, uint[] pixels, int index, int x, int y, int width)
 		{
 			uint left = pixels[index - 1];
 			uint top = pixels[index - width];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using WebPSharp.Core.Encoders;
 using WebPSharp.Core.Models;
 
 namespace WebPSharp.Core.Lossless
@@ -291,19 +292,6 @@ namespace WebPSharp.Core.Lossless
             return (alphaGreen & 0xFF00FF00u) | (redBlue & 0x00FF00FFu);
         }
 
-        /// <summary>The rounded-down mean of two pixels, channel by channel.</summary>
-        private static uint Average2(uint a, uint b)
-        {
-            return (((a ^ b) & 0xFEFEFEFEu) >> 1) + (a & b);
-        }
-
-        private static int Channel(uint pixel, int shift)
-        {
-            return (int)(pixel >> shift) & 0xFF;
-        }
-
-        private static int Clamp255(int v) { return v < 0 ? 0 : (v > 255 ? 255 : v); }
-
         /// <summary>One transform as read from the stream, with the width of the image it applies to.</summary>
         private sealed class Transform
         {
@@ -353,67 +341,9 @@ namespace WebPSharp.Core.Lossless
                     {
                         int i = row + x;
                         int mode = (int)(Data[modes + (x >> Bits)] >> 8) & 0xF;
-                        p[i] = AddPixels(p[i], Predict(mode, p, i, width));
+                        p[i] = AddPixels(p[i], PredictorTransform.Predict(mode, p, i, x, y, width));
                     }
                 }
-            }
-
-            /// <summary>
-            /// The 14 predictors; the top-right pixel of the last column is the first pixel of the
-            /// current row, which is where i - width + 1 points.
-            /// </summary>
-            private static uint Predict(int mode, uint[] p, int i, int width)
-            {
-                uint left = p[i - 1];
-                uint top = p[i - width];
-                switch (mode)
-                {
-                    case 1: return left;
-                    case 2: return top;
-                    case 3: return p[i - width + 1];
-                    case 4: return p[i - width - 1];
-                    case 5: return Average2(Average2(left, p[i - width + 1]), top);
-                    case 6: return Average2(left, p[i - width - 1]);
-                    case 7: return Average2(left, top);
-                    case 8: return Average2(p[i - width - 1], top);
-                    case 9: return Average2(top, p[i - width + 1]);
-                    case 10: return Average2(Average2(left, p[i - width - 1]), Average2(top, p[i - width + 1]));
-                    case 11: return Select(left, top, p[i - width - 1]);
-                    case 12: return ClampAddSubtractFull(left, top, p[i - width - 1]);
-                    case 13: return ClampAddSubtractHalf(Average2(left, top), p[i - width - 1]);
-                    default: return 0xFF000000u;
-                }
-            }
-
-            /// <summary>Left or top, whichever is nearer to the gradient estimate left + top - topLeft.</summary>
-            private static uint Select(uint left, uint top, uint topLeft)
-            {
-                int toLeft = 0, toTop = 0;
-                for (int shift = 0; shift < 32; shift += 8)
-                {
-                    toLeft += Math.Abs(Channel(top, shift) - Channel(topLeft, shift));
-                    toTop += Math.Abs(Channel(left, shift) - Channel(topLeft, shift));
-                }
-                return toLeft < toTop ? left : top;
-            }
-
-            private static uint ClampAddSubtractFull(uint a, uint b, uint c)
-            {
-                uint result = 0;
-                for (int shift = 0; shift < 32; shift += 8)
-                    result |= (uint)Clamp255(Channel(a, shift) + Channel(b, shift) - Channel(c, shift)) << shift;
-                return result;
-            }
-
-            private static uint ClampAddSubtractHalf(uint a, uint b)
-            {
-                uint result = 0;
-                for (int shift = 0; shift < 32; shift += 8)
-                {
-                    int ca = Channel(a, shift);
-                    result |= (uint)Clamp255(ca + (ca - Channel(b, shift)) / 2) << shift;
-                }
-                return result;
             }
 
             private void InverseCrossColor(uint[] p, int height)
