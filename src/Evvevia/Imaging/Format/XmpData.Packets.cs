@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -43,19 +42,7 @@ namespace Evvevia.Imaging.Format
             XmlElement descriptionElement = GetOrCreateDescriptionElement();
 
             // Any earlier attribute or element form of the property is replaced.
-            if (descriptionElement.HasAttribute(propertyName, namespaceUri))
-            {
-                descriptionElement.RemoveAttribute(propertyName, namespaceUri);
-            }
-            List<XmlNode> nodesToRemove = new List<XmlNode>();
-            foreach (XmlNode node in descriptionElement.GetElementsByTagName(propertyName, namespaceUri))
-            {
-                nodesToRemove.Add(node);
-            }
-            foreach (XmlNode node in nodesToRemove)
-            {
-                descriptionElement.RemoveChild(node);
-            }
+            RemoveProperty(namespacePrefix, propertyName);
 
             // No values leaves the property removed.
             if (values != null && values.Length > 0)
