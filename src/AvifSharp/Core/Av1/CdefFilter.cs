@@ -104,30 +104,12 @@ namespace AvifSharp.Core.Av1
                 return;
             }
             CdefParams cdef = header.Cdef;
-            SequenceHeader sequence = header.Sequence;
-            int coeffShift = frame.BitDepth - 8;
 
             int variance;
             int yDirection = Direction(source[0], frame.PlaneWidth[0], r, c, frame.BitDepth, out variance);
 
-            int priStr = cdef.YPriStrength[index] << coeffShift;
-            int secStr = cdef.YSecStrength[index] << coeffShift;
-            int direction = priStr == 0 ? 0 : yDirection;
-            int varStr = (variance >> 6) != 0 ? Math.Min(FloorLog2(variance >> 6), 12) : 0;
-            priStr = variance != 0 ? (priStr * (4 + varStr) + 8) >> 4 : 0;
-            int damping = cdef.Damping + coeffShift;
-            Filter(frame, source, state, 0, r, c, priStr, secStr, damping, direction);
-
-            if (frame.PlaneCount == 1)
-            {
-                return;
-            }
-            priStr = cdef.UvPriStrength[index] << coeffShift;
-            secStr = cdef.UvSecStrength[index] << coeffShift;
-            direction = priStr == 0 ? 0 : UvDirections[sequence.SubsamplingX, sequence.SubsamplingY, yDirection];
-            damping = cdef.Damping + coeffShift - 1;
-            Filter(frame, source, state, 1, r, c, priStr, secStr, damping, direction);
-            Filter(frame, source, state, 2, r, c, priStr, secStr, damping, direction);
+            FilterPlanes(frame, source, header, state, r, c, 0, 1, cdef.YPriStrength[index], cdef.YSecStrength[index], yDirection, variance);
+            FilterPlanes(frame, source, header, state, r, c, 1, frame.PlaneCount, cdef.UvPriStrength[index], cdef.UvSecStrength[index], yDirection, variance);
         }
 
         /// <summary>Finds the direction of an 8x8 luma block and the variance along it (spec 7.15.2).</summary>
