@@ -1369,8 +1369,8 @@ namespace AvifSharp.Core.Writing
             TxType.AdstAdst, // Paeth
         };
 
-        static readonly TxType[] IntraSet1 = { TxType.Identity, TxType.DctDct, TxType.VDct, TxType.HDct, TxType.AdstAdst, TxType.AdstDct, TxType.DctAdst };
-        static readonly TxType[] IntraSet2 = { TxType.Identity, TxType.DctDct, TxType.AdstAdst, TxType.AdstDct, TxType.DctAdst };
+        internal static readonly TxType[] IntraSet1 = { TxType.Identity, TxType.DctDct, TxType.VDct, TxType.HDct, TxType.AdstAdst, TxType.AdstDct, TxType.DctAdst };
+        internal static readonly TxType[] IntraSet2 = { TxType.Identity, TxType.DctDct, TxType.AdstAdst, TxType.AdstDct, TxType.DctAdst };
 
         /// <summary>The block size of a block in a subsampled plane: the luma size shrunk along the
         /// subsampled axes, no smaller than 4x4.</summary>

@@ -11,9 +11,6 @@ namespace AvifSharp.Core.Writing
     /// </summary>
     internal static class CoefficientEncoder
     {
-        private static readonly TxType[] IntraSet1 = { TxType.Identity, TxType.DctDct, TxType.VDct, TxType.HDct, TxType.AdstAdst, TxType.AdstDct, TxType.DctAdst };
-        private static readonly TxType[] IntraSet2 = { TxType.Identity, TxType.DctDct, TxType.AdstAdst, TxType.AdstDct, TxType.DctAdst };
-
         /// <summary>
         /// <paramref name="coefficients"/> holds the quantised levels in the decoder's column-major
         /// layout; <paramref name="levels"/> is scratch of at least the same size. The transform
@@ -156,7 +153,7 @@ namespace AvifSharp.Core.Writing
 
             TxSize square = Av1Constants.SquareTxSize(txSize);
             bool reduced = tile.Header.ReducedTxSet || square == TxSize.Tx16x16;
-            TxType[] set = reduced ? IntraSet2 : IntraSet1;
+            TxType[] set = reduced ? Av1TileEncoder.IntraSet2 : Av1TileEncoder.IntraSet1;
             w.WriteSymbol(tile.Cdf.IntraExtTx[reduced ? 2 : 1][(int)square][(int)mode], Array.IndexOf(set, txType));
         }
 
