@@ -5,7 +5,6 @@ namespace Evvevia
 	/// </summary>
 	public enum LanguageIDs
 	{
-		DlgCustomScaleDropdownList,
 		TEXT_ID_BACK_COLOR,
 		TEXT_ID_BUTTON_COLLAPSE,
 		TEXT_ID_BUTTON_EXPAND,
