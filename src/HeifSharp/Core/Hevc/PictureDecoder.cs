@@ -22,11 +22,12 @@ namespace HeifSharp.Core.Hevc
 
         private int _slicesDecoded;
         /// <summary>
-        /// The last slice fed in. The loop filters read its tc/beta offsets and how far it lets
-        /// edges extend. Filtering runs once at the end, when every block has been reconstructed -
-        /// which it must be, because it filters across block boundaries.
+        /// The slice header of each CTB by raster address. The loop filters read each CTB's tc/beta
+        /// offsets, filter switches and how far it lets edges extend from it. Filtering runs once at
+        /// the end, when every block has been reconstructed - which it must be, because it filters
+        /// across block boundaries.
         /// </summary>
-        private SliceHeader _lastSlice;
+        private readonly SliceHeader[] _slices;
 
         /// <summary>
         /// Needs the SPS and PPS the slices will refer to; each slice is checked against these same
@@ -43,6 +44,7 @@ namespace HeifSharp.Core.Hevc
             _picture.Clear();
             _availability = new NeighbourAvailability(sps, pps);
             _sao = new SaoParameters(sps.PicSizeInCtbsY);
+            _slices = new SliceHeader[sps.PicSizeInCtbsY];
             _ctu = new CtuDecoder(sps, pps, _picture, _availability, _sao);
         }
 
@@ -151,6 +153,7 @@ namespace HeifSharp.Core.Hevc
                 // The CTU's slice is recorded before it is decoded, so availability checks inside
                 // it already see it as part of this slice.
                 _availability.SetSlice(rasterAddress, header.SegmentAddress);
+                _slices[rasterAddress] = header;
                 _ctu.DecodeCtu(rasterAddress);
 
                 // After the CTU two along in the row above is recorded, the contexts are taken
@@ -194,9 +197,6 @@ namespace HeifSharp.Core.Hevc
                     + " bytes (" + (Math.Abs(decoder.Position - nal.Rbsp.Length) <= 2 ? "in step" : "OUT OF STEP") + ")");
             }
 
-            // Only the last slice's header reaches the loop filters, so per-slice filter settings
-            // of earlier slices are not used.
-            _lastSlice = header;
             _slicesDecoded++;
         }
 
@@ -260,7 +260,7 @@ namespace HeifSharp.Core.Hevc
             if (Environment.GetEnvironmentVariable("HEIF_SKIP_LOOP_FILTERS") == null)
             {
                 long t0 = PerfCounters.Start();
-                new LoopFilters(_sps, _pps, _picture, _ctu.Blocks, _sao, _lastSlice).Apply();
+                new LoopFilters(_sps, _pps, _picture, _ctu.Blocks, _sao, _slices).Apply();
                 PerfCounters.Stop(4, t0);
             }
 

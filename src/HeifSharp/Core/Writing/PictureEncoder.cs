@@ -93,7 +93,10 @@ namespace HeifSharp.Core.Writing
                         // These all-off SAO parameters make the filter pass apply deblocking only,
                         // so the chooser compares the source with a deblocked picture.
                         var absent = new SaoParameters(_sps.PicSizeInCtbsY);
-                        new LoopFilters(_sps, _pps, filtered, _blocks, absent, header).Apply();
+                        // The picture is one slice: every CTB has this header.
+                        var slices = new SliceHeader[_sps.PicSizeInCtbsY];
+                        for (int i = 0; i < slices.Length; i++) slices[i] = header;
+                        new LoopFilters(_sps, _pps, filtered, _blocks, absent, slices).Apply();
 
                         var chooser = new SaoChooser(_source, filtered, _lambda);
                         var sao = new SaoParameters(_sps.PicSizeInCtbsY);
