@@ -84,6 +84,26 @@ namespace Evvevia.Tests.Heif
 		}
 
 		[Fact]
+		public void Decode_FiltersEachSliceByItsOwnHeader()
+		{
+			string path = Fixture("slices.heic");
+
+			HeifImage image = HeifDecoder.Decode(path);
+
+			// No filter may reach across the slice edges, the rows 16, 32 and 48.
+			using (Bitmap reference = ReferenceDecode(path))
+				for (int y = 0; y < image.Height; y++)
+					for (int x = 0; x < image.Width; x++)
+					{
+						Color colour = reference.GetPixel(x, y);
+						int offset = y * image.Stride + x * 4;
+						int[] differences = { image.Pixels[offset] - colour.B, image.Pixels[offset + 1] - colour.G, image.Pixels[offset + 2] - colour.R };
+						foreach (int difference in differences)
+							Assert.True(Math.Abs(difference) <= 1, "pixel " + x + "," + y + " is off by " + difference);
+					}
+		}
+
+		[Fact]
 		public void Load_GivesTheDecodedPixelsWithTheExifAttachedAndTheOrientationReset()
 		{
 			string path = Fixture("exif.heic");
