@@ -1,11 +1,11 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Text;
 using HeifSharp.Core;
 using HeifSharp.Core.Container;
 using HeifSharp.Core.Metadata;
+using Evvevia.Tests.WebP;
 using Xunit;
 
 namespace Evvevia.Tests.Heif
@@ -21,13 +21,7 @@ namespace Evvevia.Tests.Heif
 		internal static byte[] ReferenceDecode(string heic, string extension)
 		{
 			string output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-			var process = Process.Start(new ProcessStartInfo("heif-convert", "\"" + heic + "\" \"" + output + "\"")
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true
-			});
-			process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
+			WebPTools.Run("heif-convert", "\"" + heic + "\" \"" + output + "\"");
 			Assert.True(File.Exists(output), "heif-convert did not decode " + heic);
 			byte[] bytes = File.ReadAllBytes(output);
 			File.Delete(output);
@@ -115,13 +109,10 @@ namespace Evvevia.Tests.Heif
 				Assert.Equal(40, bitmap.Height);
 				int offset = 17 * image.Stride + 23 * 4;
 				Assert.Equal(Color.FromArgb(255, image.Pixels[offset + 2], image.Pixels[offset + 1], image.Pixels[offset]), bitmap.GetPixel(23, 17));
-				// libgdiplus (Mono) keeps no property items on a bitmap made in memory; GDI+ does.
-				if (bitmap.PropertyIdList.Length > 0)
-				{
-					Assert.Equal(1, HeifBitmap.GetOrientation(bitmap));
-					Assert.Equal("Evvtest\0", Encoding.ASCII.GetString(bitmap.GetPropertyItem(0x010F).Value));
-					Assert.Contains("Hello", Encoding.UTF8.GetString(HeifBitmap.GetXmpData(bitmap)));
-				}
+				// libgdiplus (Mono) keeps no property items on a bitmap made in memory, so the Exif
+				// and XMP are checked in what the decoder returns for Load to attach.
+				Assert.Equal("Evvtest", image.Metadata.FindTag(ExifDirectory.Image, 0x010F).Value);
+				Assert.Contains("Hello", Encoding.UTF8.GetString(image.Metadata.XmpData));
 			}
 		}
 

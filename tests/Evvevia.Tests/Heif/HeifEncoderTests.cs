@@ -1,28 +1,16 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using HeifSharp.Core;
 using HeifSharp.Core.Container;
 using HeifSharp.Core.Hevc;
+using Evvevia.Tests.WebP;
 using Xunit;
 
 namespace Evvevia.Tests.Heif
 {
 	public class HeifEncoderTests
 	{
-		private static string HeifInfo(string path)
-		{
-			var process = Process.Start(new ProcessStartInfo("heif-info", "\"" + path + "\"")
-			{
-				UseShellExecute = false,
-				RedirectStandardOutput = true
-			});
-			string output = process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
-			return output;
-		}
-
 		// Each source is a photo-like picture decoded from a fixture: plain, with an odd size,
 		// with alpha, and with Exif and XMP.
 		[Theory]
@@ -46,7 +34,7 @@ namespace Evvevia.Tests.Heif
 					Assert.True(HeifDecoderTests.Psnr(decoded, reference) >= 40, name + " against this decoder");
 				}
 
-				string info = HeifInfo(path);
+				string info = WebPTools.Run("heif-info", "\"" + path + "\"");
 				Assert.Contains("image: " + source.Width + "x" + source.Height, info);
 				Assert.Contains("alpha channel: " + (source.HasAlpha ? "yes" : "no"), info);
 				Assert.Equal(name == "exif.heic", info.Contains("Exif:"));
