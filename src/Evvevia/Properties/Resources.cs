@@ -4,7 +4,7 @@ using System.Resources;
 namespace Evvevia.Properties
 {
     /// <summary>
-    /// The images in Resources.resx (blank placeholders).
+    /// The images in Resources.resx (simple placeholder glyphs).
     /// </summary>
     internal static class Resources
     {

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Text;
@@ -59,17 +58,11 @@ namespace Evvevia.Tests.Avif
 		}
 
 		// The coded frame must match libaom/dav1d sample for sample; avifdec writes it as y4m.
-		// w420 (120x160) has 4:2:0 blocks whose smooth neighbours carry the chroma of a pair, edge
+		// The fixtures above are compared with avifdec's pixels already. w420 (120x160) has 4:2:0 blocks whose smooth neighbours carry the chroma of a pair, edge
 		// (88x56) chroma-from-luma blocks whose luma runs past the mode-info grid, sb128 (12 bits)
 		// 128x128 blocks, tx64 64x32 transforms, s422 transform blocks past the frame edge, rav1e
 		// skipped blocks in the second superblock row and deblocking next to the frame edge.
 		[Theory]
-		[InlineData("q420.avif")]
-		[InlineData("q444.avif")]
-		[InlineData("d10.avif")]
-		[InlineData("odd.avif")]
-		[InlineData("lossless.avif")]
-		[InlineData("grid.avif")]
 		[InlineData("w420.avif")]
 		[InlineData("edge.avif")]
 		[InlineData("sb128.avif")]
@@ -82,11 +75,7 @@ namespace Evvevia.Tests.Avif
 			YuvFrame frame = null;
 			try
 			{
-				using (Process avifdec = Process.Start(new ProcessStartInfo("avifdec", Fixture(file) + " " + y4m) { UseShellExecute = false, RedirectStandardOutput = true }))
-				{
-					avifdec.StandardOutput.ReadToEnd();
-					avifdec.WaitForExit();
-				}
+				WebP.WebPTools.Run("avifdec", Fixture(file) + " " + y4m);
 				byte[] expected = File.ReadAllBytes(y4m);
 				Av1ImageDecoder.FrameProbe = f => frame = f;
 				AvifDecoder.Decode(Bytes(file));
