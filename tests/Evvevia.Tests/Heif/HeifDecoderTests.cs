@@ -86,7 +86,9 @@ namespace Evvevia.Tests.Heif
 
 			// No filter may reach across the slice edges, the rows 16, 32 and 48.
 			using (Bitmap reference = ReferenceDecode(path))
+			{
 				for (int y = 0; y < image.Height; y++)
+				{
 					for (int x = 0; x < image.Width; x++)
 					{
 						Color colour = reference.GetPixel(x, y);
@@ -95,6 +97,8 @@ namespace Evvevia.Tests.Heif
 						foreach (int difference in differences)
 							Assert.True(Math.Abs(difference) <= 1, "pixel " + x + "," + y + " is off by " + difference);
 					}
+				}
+			}
 		}
 
 		[Fact]
