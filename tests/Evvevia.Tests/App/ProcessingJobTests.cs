@@ -196,15 +196,15 @@ namespace Evvevia.Tests.App
 		[Fact]
 		public void Cancel_CountsThePhotosNotReachedAsNotProcessed()
 		{
-			string[] many = Enumerable.Range(0, 10).Select(i => WritePhoto(source, "m" + i + ".png", 400, 300, ImageFormat.Png)).ToArray();
+			string[] many = Enumerable.Range(0, 20).Select(i => WritePhoto(source, "m" + i + ".png", 400, 300, ImageFormat.Png)).ToArray();
 
 			// Cancels as the first photo starts: the worker stops before one of the next.
 			using (frmRestore frm = Run(many, OverwritePolicy.Askuser, null, started =>
 				Field<BackgroundWorker>(started, "bkgResizeWorker").ProgressChanged += delegate { Field<Button>(started, "btnCancel").PerformClick(); }))
 			{
 				int written = Directory.GetFiles(output).Length;
-				Assert.InRange(written, 1, 9);
-				Assert.Equal(String.Format("{0} of 10 images were not processed.", 10 - written), Summary(frm));
+				Assert.InRange(written, 1, 19);
+				Assert.Equal(String.Format("{0} of 20 images were not processed.", 20 - written), Summary(frm));
 			}
 		}
 	}
