@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -46,17 +45,6 @@ namespace Evvevia.Tests.Avif
 			return bitmap;
 		}
 
-		private static string Run(string tool, string arguments)
-		{
-			using (Process process = Process.Start(new ProcessStartInfo(tool, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }))
-			{
-				string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				Assert.True(process.ExitCode == 0, tool + " failed: " + output);
-				return output;
-			}
-		}
-
 		// The reference decoder's 8-bit RGBA output of an AVIF file.
 		private static Bitmap Avifdec(byte[] avif)
 		{
@@ -65,7 +53,7 @@ namespace Evvevia.Tests.Avif
 			try
 			{
 				File.WriteAllBytes(input, avif);
-				Run("avifdec", "-d 8 " + input + " " + output);
+				WebP.WebPTools.Run("avifdec", "-d 8 " + input + " " + output);
 				return new Bitmap(new MemoryStream(File.ReadAllBytes(output)));
 			}
 			finally
@@ -155,7 +143,7 @@ namespace Evvevia.Tests.Avif
 				try
 				{
 					File.WriteAllBytes(file, avif);
-					Assert.Contains("Exif Metadata  : Present", Run("avifdec", "--info " + file));
+					Assert.Contains("Exif Metadata  : Present", WebP.WebPTools.Run("avifdec", "--info " + file));
 				}
 				finally
 				{
