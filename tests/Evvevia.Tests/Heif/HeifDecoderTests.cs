@@ -102,7 +102,7 @@ namespace Evvevia.Tests.Heif
 		}
 
 		[Fact]
-		public void Load_GivesTheDecodedPixelsWithTheExifAttachedAndTheOrientationReset()
+		public void Load_GivesTheDecodedPixelsAndTheExifAndXmpToAttach()
 		{
 			string path = Fixture("exif.heic");
 
