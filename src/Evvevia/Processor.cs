@@ -183,21 +183,8 @@ namespace Evvevia
         /// </summary>
         private static int ExifOrientation(byte[] d)
         {
-            int offset = 0, length = d.Length;
-            if (d[0] == 0xFF)
-            {
-                length = 0;
-                for (int i = 2; i + 4 < d.Length && d[i] == 0xFF && d[i + 1] != 0xDA; i += 2 + (d[i + 2] << 8 | d[i + 3]))
-                {
-                    if (d[i + 1] == 0xE1 && HasSignature(d, i + 4, "Exif"))
-                    {
-                        offset = i + 4;
-                        length = Math.Min((d[i + 2] << 8 | d[i + 3]) - 2, d.Length - offset);
-                        break;
-                    }
-                }
-            }
-            return new WebPSharp.Core.Metadata.WebPMetadata { ExifTags = WebPSharp.Core.Metadata.ExifReader.Read(d, offset, length) }.Orientation;
+            byte[] exif = d[0] == 0xFF ? XmpData.ReadJpegApp1(new MemoryStream(d), new byte[] { (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0 }) : d;
+            return new WebPSharp.Core.Metadata.WebPMetadata { ExifTags = WebPSharp.Core.Metadata.ExifReader.Read(exif, 0, exif.Length) }.Orientation;
         }
 
         private static bool IsSystemDrawingFormat(byte[] d)

@@ -68,10 +68,11 @@ namespace Evvevia.Imaging.Format
         }
 
         /// <summary>
-        /// Reads the XMP packet of a JPEG: the APP1 segment that starts with the XMP signature
+        /// Reads what follows the signature in the APP1 segment of a JPEG that starts with it: the
+        /// XMP packet for the XMP signature, the EXIF structure for "Exif\0\0"
         /// </summary>
-        /// <returns>The packet, or an empty array when there is none</returns>
-        private byte[] ReadXmpFromJpeg(Stream stream)
+        /// <returns>The data, or an empty array when there is none</returns>
+        internal static byte[] ReadJpegApp1(Stream stream, byte[] signature)
         {
             stream.Position = 0;
             byte[] buffer = new byte[4];
@@ -96,9 +97,9 @@ namespace Evvevia.Imaging.Format
                     break;
                 }
 
-                if (marker == JpegApp1Marker && StartsWith(segment, JpegXmpSignature))
+                if (marker == JpegApp1Marker && StartsWith(segment, signature))
                 {
-                    return CopyFrom(segment, JpegXmpSignature.Length);
+                    return CopyFrom(segment, signature.Length);
                 }
             }
 

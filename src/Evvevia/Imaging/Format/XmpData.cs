@@ -232,7 +232,7 @@ namespace Evvevia.Imaging.Format
                 // as 0xFFD8FFE1, and shifting right by 16 leaves 0xFFD8.
                 if ((ushort)(signature >> 16) == 0xFFD8)
                 {
-                    return ReadXmpFromJpeg(stream);
+                    return ReadJpegApp1(stream, JpegXmpSignature);
                 }
                 
                 // PNG signature: 89 50 4E 47
@@ -945,7 +945,7 @@ namespace Evvevia.Imaging.Format
         /// <summary>
         /// Reads a 2-byte unsigned integer in big-endian format
         /// </summary>
-        private ushort ReadUInt16BE(byte[] data, int startIndex)
+        private static ushort ReadUInt16BE(byte[] data, int startIndex)
         {
             // Example: bytes FF D8 give (0xFF << 8) | 0xD8 = 0xFFD8.
             return (ushort)((data[startIndex] << 8) | data[startIndex + 1]);
