@@ -470,7 +470,7 @@ namespace Evvevia
                     bool horizontal = settings.SideType == ResizeBySideType.Width
                         || (settings.SideType == ResizeBySideType.LargestSide && w >= h)
                         || (settings.SideType == ResizeBySideType.SmallestSide && w < h);
-                    double side = DimensionsHelper.ConvertMeasurementValueToPixels(settings.CustomSide, (int)(horizontal ? dpi.Width : dpi.Height), settings.SideMeasurementType);
+                    double side = DimensionsHelper.ConvertMeasurementValueToPixels(settings.CustomSide, (int)Math.Round(horizontal ? dpi.Width : dpi.Height), settings.SideMeasurementType);
                     scale = side / (horizontal ? w : h);
                 }
                 return Scaled(photoSize, Limit(scale, settings));
@@ -487,7 +487,7 @@ namespace Evvevia
                 }
                 else
                 {
-                    box = new SizeF(DimensionsHelper.ConvertMeasurementValueToPixels(settings.Width, (int)dpi.Width, settings.MeasurementType), DimensionsHelper.ConvertMeasurementValueToPixels(settings.Height, (int)dpi.Height, settings.MeasurementType));
+                    box = new SizeF(DimensionsHelper.ConvertMeasurementValueToPixels(settings.Width, (int)Math.Round(dpi.Width), settings.MeasurementType), DimensionsHelper.ConvertMeasurementValueToPixels(settings.Height, (int)Math.Round(dpi.Height), settings.MeasurementType));
                 }
             }
             else

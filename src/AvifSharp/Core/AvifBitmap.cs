@@ -258,6 +258,13 @@ namespace AvifSharp.Core
 
             try
             {
+                // libgdiplus throws a plain Exception for a missing tag, so its absence is tested
+                // first.
+                if (Array.IndexOf(bitmap.PropertyIdList, 700) < 0)
+                {
+                    return null;
+                }
+
                 return bitmap.GetPropertyItem(700).Value;
             }
             catch (System.ArgumentException)
@@ -379,6 +386,11 @@ namespace AvifSharp.Core
         {
             try
             {
+                if (Array.IndexOf(bitmap.PropertyIdList, 274) < 0)
+                {
+                    return 1;
+                }
+
                 PropertyItem property = bitmap.GetPropertyItem(274);
                 if (property.Value == null || property.Value.Length < 2)
                 {

@@ -224,8 +224,13 @@ namespace HeifSharp.Core
 
             try
             {
-                // GetPropertyItem throws ArgumentException when the tag is absent, which is
-                // reported as null.
+                // A missing tag is looked up in the id list first: GetPropertyItem throws
+                // ArgumentException for it on Windows and a plain Exception under libgdiplus.
+                if (Array.IndexOf(bitmap.PropertyIdList, 0x02BC) < 0)
+                {
+                    return null;
+                }
+
                 return bitmap.GetPropertyItem(0x02BC).Value;
             }
             catch (ArgumentException)
@@ -314,6 +319,11 @@ namespace HeifSharp.Core
         {
             try
             {
+                if (Array.IndexOf(bitmap.PropertyIdList, 0x0112) < 0)
+                {
+                    return 1;
+                }
+
                 PropertyItem item = bitmap.GetPropertyItem(0x0112);
                 if (item.Value == null || item.Value.Length < 2)
                 {

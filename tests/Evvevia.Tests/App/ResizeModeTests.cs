@@ -29,11 +29,11 @@ namespace Evvevia.Tests.App
 			Directory.Delete(folder, true);
 		}
 
-		private OperationResult Process(ResizeSettings resize, OutputFormat format = OutputFormat.PNG)
+		private OperationResult Process(ResizeSettings resize, OutputFormat format = OutputFormat.PNG, SizeF? dpi = null)
 		{
 			ProcessSettings settings = new ProcessSettings { DestinationFolder = Path.Combine(folder, "out"), OutputFormat = format, ResizeSettings = resize };
 			Processor.OverwritePolicyToApplyToAll = OverwritePolicy.Overwrite;
-			Processor.ApplyProcessing(photo, new Size(40, 20), settings, new SizeF(100, 100), new FileInfo(photo).Length, 1, 1, null, false);
+			Processor.ApplyProcessing(photo, new Size(40, 20), settings, dpi ?? new SizeF(100, 100), new FileInfo(photo).Length, 1, 1, null, false);
 			Assert.True(Processor.LastPhotoOperationResult.IsSuccessful, Processor.LastPhotoOperationResult.FailStr);
 			return Processor.LastPhotoOperationResult;
 		}
@@ -81,6 +81,23 @@ namespace Evvevia.Tests.App
 			{
 				Assert.True(new Size(width, height) == written.Size, name);
 			}
+		}
+
+		[Fact]
+		public void Inches_UseThePngsResolutionRoundedToTheNearestWholeNumber()
+		{
+			// A PNG keeps its resolution per metre, so the fixture's 100 dpi (3937 per metre, from
+			// ImageMagick) reads back as 99.9998, as the photo list reads it.
+			File.Copy(Path.Combine("Fixtures", "App", "dpi.png"), photo, true);
+			SizeF dpi;
+			using (Image image = Image.FromFile(photo))
+			{
+				dpi = new SizeF(image.HorizontalResolution, image.VerticalResolution);
+			}
+			Assert.True(dpi.Width < 100);
+
+			Assert.Equal(new Size(400, 200), Process(new ResizeSettings { MeasurementType = ResizeMeasurement.inches, Width = 4, Height = 4 }, dpi: dpi).NewSize);
+			Assert.Equal(new Size(400, 200), Process(new ResizeSettings { ResizeMode = ResizeMode.SideSize, SideType = ResizeBySideType.LargestSide, SideMeasurementType = ResizeMeasurement.inches, CustomSide = 4 }, dpi: dpi).NewSize);
 		}
 
 		[Fact]

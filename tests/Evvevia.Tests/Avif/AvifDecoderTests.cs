@@ -235,6 +235,28 @@ namespace Evvevia.Tests.Avif
 			}
 		}
 
+		[Fact]
+		public void TagReaders_GiveNoTagForABitmapWithoutOne()
+		{
+			// libgdiplus throws a plain Exception, not ArgumentException, for a missing tag.
+			using (Bitmap bitmap = new Bitmap(4, 4))
+			{
+				Assert.Equal(1, HeifSharp.Core.HeifBitmap.GetOrientation(bitmap));
+				Assert.Null(HeifSharp.Core.HeifBitmap.GetXmpData(bitmap));
+				Assert.Equal(1, AvifBitmap.GetOrientation(bitmap));
+				Assert.Null(AvifBitmap.GetXmpData(bitmap));
+				Assert.Null(AvifBitmap.GetXmp(bitmap));
+			}
+
+			using (Bitmap bitmap = new Bitmap(Fixture("odd.png")))
+			{
+				HeifSharp.Core.HeifBitmap.AttachMetadata(bitmap, HeifSharp.Core.HeifDecoder.ReadMetadata(Evvevia.Tests.Heif.HeifDecoderTests.Fixture("exif.heic")));
+
+				Assert.Equal(6, HeifSharp.Core.HeifBitmap.GetOrientation(bitmap));
+				Assert.Contains("Hello", Encoding.UTF8.GetString(HeifSharp.Core.HeifBitmap.GetXmpData(bitmap)));
+			}
+		}
+
 		private static byte[] Renamed(string file, string box, string name)
 		{
 			byte[] data = Bytes(file);
