@@ -69,15 +69,15 @@ internal sealed class SegmentationParams
     public static readonly int[] FeatureMax = { 255, 63, 63, 63, 63, 7, 0, 0 };
 
     /// <summary>
-    /// These static fields are shared by all instances and start at zero.
+    /// These static fields are shared by all instances and hold the segmentation constants.
     /// </summary>
-    public static int MaxSegments;
-    public static int FeatureCount;
-    public static int LevelAltQ;
-    public static int LevelAltLfYVertical;
-    public static int LevelRefFrame;
-    public static int LevelSkip;
-    public static int LevelGlobalMv;
+    public static int MaxSegments = 8;
+    public static int FeatureCount = 8;
+    public static int LevelAltQ = 0;
+    public static int LevelAltLfYVertical = 1;
+    public static int LevelRefFrame = 5;
+    public static int LevelSkip = 6;
+    public static int LevelGlobalMv = 7;
 
     /// <summary>
     /// A feature counts only while segmentation itself is enabled.
