@@ -57,7 +57,7 @@ namespace AvifSharp.Core.Av1
 				// Each 4x4 mode-info position covers 4 >> SubX by 4 >> SubY samples of this plane,
 				// so the loop still visits every sample once.
 				for ( int row = 0; row < header.MiRows; row++ )
-					for ( int column = 0; column < header.MiCols; column++ )
+					for ( int column = 0; column < RoundUpShift( header.UpscaledWidth, 2 ); column++ )
 						RestoreBlock( work, row, column );
 			}
 			// The copy back waits until every plane is done, so no unit ever reads a sample
