@@ -120,7 +120,8 @@ namespace AvifSharp.Core.Writing {
 			if(settings.BaseQIndex > 0) {
 				writer.WriteBool(false); // delta_q_present
 			}
-			if(!settings.Lossless) {
+			// The frame is coded lossless exactly when the base index is 0, since every delta is 0.
+			if(settings.BaseQIndex > 0) {
 				uint level = (uint)settings.LoopFilterLevel;
 				writer.WriteLiteral(level, 6); // loop_filter_level[0]
 				writer.WriteLiteral(level, 6); // loop_filter_level[1]
