@@ -10,6 +10,7 @@ namespace AvifSharp.Core.Writing
         private static int AlphaItemId;
         private static int ExifItemId;
         private static int XmpItemId;
+        [ThreadStatic]
         private static int[] _itemOffsetPositions;
         private static int ItemEntryLength;
         private static int FileTypeBoxLength;
