@@ -45,9 +45,10 @@ namespace Evvevia.Imaging.Processors
 				using( System.Drawing.Graphics gx = Graphics.FromImage( tmpImg ) )
 				{				
 					Rectangle rect = new Rectangle( 0, 0, img.Width, tmpImg.Height );
-					// The copy is drawn onto itself through the matrix, so the result replaces its
-					// own pixels in one pass.
-					gx.DrawImage( tmpImg, rect, 0, 0, img.Width, tmpImg.Height, GraphicsUnit.Pixel, imageAttributes );
+					// The original is drawn onto the copy through the matrix, so the result replaces
+					// the copy's pixels in one pass.
+					gx.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
+					gx.DrawImage( img, rect, 0, 0, img.Width, tmpImg.Height, GraphicsUnit.Pixel, imageAttributes );
 				}
 
 				// The caller's bitmap is disposed on success and must not be used afterwards; on
@@ -95,7 +96,8 @@ namespace Evvevia.Imaging.Processors
 				using( System.Drawing.Graphics gx = Graphics.FromImage( tmpImg ) )
 				{				
 					Rectangle rect = new Rectangle( 0, 0, image.Width, tmpImg.Height );
-					gx.DrawImage( tmpImg, rect, 0, 0, image.Width, tmpImg.Height, GraphicsUnit.Pixel, imageAttributes );
+					gx.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
+					gx.DrawImage( image, rect, 0, 0, image.Width, tmpImg.Height, GraphicsUnit.Pixel, imageAttributes );
 				}
 
 				image.Dispose();
