@@ -123,6 +123,7 @@ namespace Evvevia
             arrResults = new System.Collections.ArrayList();
 
             nNumberProcessingErrors = 0;
+            nNumberSkippeed = 0;
             bDetailsShowing = false;
             ShowDetails(false);
             lvwDetails.Items.Clear();
@@ -267,6 +268,7 @@ namespace Evvevia
             btnExportToCSV.Visible = false;
             lblResult.Visible = false;
             nNumberProcessingErrors = 0;
+            nNumberSkippeed = 0;
             bDetailsShowing = false;
             ShowDetails(false);
             lvwDetails.Items.Clear();
