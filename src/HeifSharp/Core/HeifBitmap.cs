@@ -124,11 +124,11 @@ namespace HeifSharp.Core
             }
 
             // When the strides differ, each row is placed at its own bitmap stride, and
-            // image.Stride bytes are copied per row.
+            // the smaller of the two strides is copied per row.
             for (int row = firstRow; row < lastRow; row++)
             {
                 Marshal.Copy(image.Pixels, row * image.Stride,
-                    new IntPtr(target + (long)row * data.Stride), image.Stride);
+                    new IntPtr(target + (long)row * data.Stride), Math.Min(image.Stride, data.Stride));
             }
         }
 
@@ -144,7 +144,8 @@ namespace HeifSharp.Core
 
         /// <summary>
         /// Decodes the primary picture of a HEIF file into a <see cref="Bitmap"/> with its
-        /// Exif and XMP blocks attached; the orientation tag is reset to one.
+        /// Exif and XMP blocks attached; when applyOrientation is set, the pixels are rotated
+        /// and the orientation tag is reset to one.
         /// </summary>
         public static Bitmap Load(String path, bool applyOrientation)
         {
@@ -152,16 +153,20 @@ namespace HeifSharp.Core
         }
 
         /// <summary>
-        /// Converts a frame to a <see cref="Bitmap"/>, attaching any Exif and XMP blocks and
-        /// resetting the orientation tag to one.
+        /// Converts a frame to a <see cref="Bitmap"/>, attaching any Exif and XMP blocks; when
+        /// applyOrientation is set, the pixels are rotated and the orientation tag is reset to one.
         /// </summary>
         public static Bitmap ToBitmap(HeifImage image, bool applyOrientation)
         {
             Bitmap bitmap = ToBitmap(image);
             AttachMetadata(bitmap, image.Metadata);
 
-            // The orientation tag written by AttachMetadata is cleared.
-            ClearOrientationTag(bitmap);
+            // The Exif orientation is applied to the pixels, and the tag written by AttachMetadata
+            // is cleared.
+            if (applyOrientation)
+            {
+                ApplyOrientation(bitmap, image.Metadata == null ? 1 : image.Metadata.Orientation);
+            }
             return bitmap;
         }
 
