@@ -398,6 +398,9 @@ namespace HeifSharp.Core
             }
 
             var configuration = coded.FindProperty<HevcCodecConfiguration>();
+            if (configuration == null)
+                throw new HeifFormatException("The image item has no 'hvcC' configuration.");
+
             var parameterSets = ParameterSetStore.FromConfiguration(configuration);
             var picture = HevcImageDecoder.Decode(file.GetItemData(coded), configuration, parameterSets);
 
