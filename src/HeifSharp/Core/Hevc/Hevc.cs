@@ -133,7 +133,30 @@ namespace HeifSharp.Core.Hevc
                     }
                 }
             }
+            result.DeriveChroma32x32();
             return result;
+        }
+
+        // The 32x32 chroma matrices are not coded; they follow the 16x16 lists of the same matrixId.
+        private void DeriveChroma32x32()
+        {
+            for (int matrixId = 1; matrixId < 6; matrixId++)
+            {
+                if (matrixId == 3)
+                {
+                    continue;
+                }
+                byte[] source = _factors[2][matrixId];
+                byte[] target = _factors[3][matrixId];
+                for (int y = 0; y < 32; y++)
+                {
+                    for (int x = 0; x < 32; x++)
+                    {
+                        target[x + y * 32] = source[(x / 4) * 2 + 1 + (y / 4) * 2 * 16];
+                    }
+                }
+                target[0] = source[0];
+            }
         }
 
         private void Expand(int sizeId, int matrixId, int[] list, int dc)
