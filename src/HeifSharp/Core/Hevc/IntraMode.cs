@@ -7,15 +7,14 @@ namespace HeifSharp.Core.Hevc
     internal static class IntraMode
     {
         /// <summary>
-        /// These fields are never assigned in this class, so they read as zero unless set somewhere
-        /// else.
+        /// These fields hold the mode numbers defined for HEVC intra prediction.
         /// </summary>
-        public static int Planar;
-        public static int Dc;
-        public static int Horizontal;
-        public static int Vertical;
-        public static int AngularFirst;
-        public static int AngularLast;
+        public static int Planar = 0;
+        public static int Dc = 1;
+        public static int Horizontal = 10;
+        public static int Vertical = 26;
+        public static int AngularFirst = 2;
+        public static int AngularLast = 34;
 
         /// <summary>
         /// Table 8-2: for 4:2:2 the mode coded in the syntax and the direction used for
