@@ -49,7 +49,7 @@ namespace HeifSharp.Core.Hevc
         }
 
         /// <summary>
-        /// True when a slice segment ended before the last CTB of the picture. What has been
+        /// True when the latest slice segment ended before the last CTB of the picture. What has been
         /// decoded is kept - a partial image is more useful than none - but it is flagged.
         /// </summary>
         public bool Incomplete { get; private set; }
@@ -172,11 +172,9 @@ namespace HeifSharp.Core.Hevc
             }
 
             // The loop is paced by the arithmetic decoder rather than by the scan, so a slice that
-            // stops before the last CTB of the picture is flagged.
-            if (ctbIndex < scan.Count - 1)
-            {
-                Incomplete = true;
-            }
+            // stops before the last CTB of the picture leaves the picture flagged until a later
+            // slice reaches it.
+            Incomplete = ctbIndex < scan.Count - 1;
 
             if (DecodeTrace.Enabled)
             {
