@@ -1,12 +1,12 @@
 namespace HeifSharp.Core.Hevc
 {
     /// <summary>
-    /// Fields start at zero until assigned, so all three are equal unless set.
+    /// Slice type values as coded in the HEVC slice header.
     /// </summary>
     internal static class SliceType
     {
-        public static int B;
-        public static int P;
-        public static int I;
+        public static int B = 0;
+        public static int P = 1;
+        public static int I = 2;
     }
 }
