@@ -317,6 +317,7 @@ namespace HeifSharp.Core.Writing
             // same way.
             alpha?.Properties.Add(property);
 
+            int clap = 0;
             // Worked example: Width 1000 over a coded 1008 gives a horizontal offset of -8/2. That
             // moves the aperture centre from 504 to 500 and keeps columns 0 to 999. The uint casts
             // carry negative numerators as their 32-bit two's complement.
@@ -332,8 +333,7 @@ namespace HeifSharp.Core.Writing
                 writer.WriteUInt32((uint)(options.Height - codedHeight));
                 writer.WriteUInt32(2);
                 writer.EndBox();
-                image.Properties.Add(++property | EssentialFlag);
-                alpha?.Properties.Add(property | EssentialFlag);
+                clap = ++property;
             }
 
             // Monochrome (chroma format 0) gives one channel. Anything else gives three.
@@ -357,6 +357,11 @@ namespace HeifSharp.Core.Writing
                 writer.WriteBytes(options.IccProfile);
                 writer.EndBox();
                 image.Properties.Add(++property);
+            }
+
+            if (clap != 0)
+            {
+                image.Properties.Add(clap | EssentialFlag);
             }
 
             if (options.Rotation != 0)
@@ -393,6 +398,10 @@ namespace HeifSharp.Core.Writing
                 writer.WriteString("urn:mpeg:hevc:2015:auxid:1");
                 writer.EndBox();
                 alpha.Properties.Add(++property | EssentialFlag);
+                if (clap != 0)
+                {
+                    alpha.Properties.Add(clap | EssentialFlag);
+                }
             }
 
             writer.EndBox();
