@@ -644,7 +644,12 @@ namespace HeifSharp.Core.Writing
                                 // The chroma block is at least 4x4. At 4:2:0, an 8x8 luma block
                                 // gives a 4x4 chroma block.
                                 int chromaLog2 = Math.Max(2, log2Size - (_sps.ChromaFormatIdc == 3 ? 0 : 1));
-                                PrepareChroma(x / _reconstruction.SubWidthC, y / _reconstruction.SubHeightC, chromaLog2, chromaMode);
+                                // A split node whose children carry their own chroma codes cbf 1,
+                                // so each child codes and reconstructs its own chroma residual.
+                                if (split && (log2Size > 3 || _sps.ChromaFormatIdc == 3))
+                                        for (int slot = 0; slot < _chromaAny.Length; slot++) _chromaAny[slot] = true;
+                                else
+                                        PrepareChroma(x / _reconstruction.SubWidthC, y / _reconstruction.SubHeightC, chromaLog2, chromaMode);
                                 int halves = ChromaBlocks;
                                 for (int component = 1; component <= 2; component++)
                                 {
