@@ -209,9 +209,10 @@ namespace WebPSharp.Core.Icc
             }
 
             uint declaredSize = ReadUInt32(data, 0);
-            // A declared size larger than the data, or zero, is ignored and the whole array is
-            // used; tag bounds are then checked against whatever length remains.
-            if (declaredSize > 0 && declaredSize < data.Length)
+            // A declared size larger than the data, or too small to hold the header and tag count,
+            // is ignored and the whole array is used; tag bounds are then checked against whatever
+            // length remains.
+            if (declaredSize >= HeaderSize + 4 && declaredSize < data.Length)
             {
                 // profiles occasionally carry trailing padding; only the declared length is read
                 byte[] trimmed = new byte[declaredSize];
