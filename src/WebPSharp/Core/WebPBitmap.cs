@@ -347,6 +347,7 @@ namespace WebPSharp.Core
         /// </summary>
         public static Bitmap ToBitmap(WebPImage image, bool applyOrientation, bool convertToSrgb)
         {
+            bool convertedToSrgb = false;
             if (convertToSrgb &&
                 image.Metadata != null &&
                 image.Metadata.HasIccProfile)
@@ -365,18 +366,32 @@ namespace WebPSharp.Core
                     {
                         Metadata = image.Metadata
                     };
+                    convertedToSrgb = true;
                 }
             }
 
             Bitmap bitmap = ToBitmap(image);
+            // The pixels are now sRGB, so the original profile no longer describes them.
+            if (convertedToSrgb)
+            {
+                RemoveProperty(bitmap, PropertyTagIccProfile);
+            }
             // Orientation 1 and any unknown value leave the bitmap unchanged; see
             // ApplyOrientation.
             if (applyOrientation && image.Metadata != null)
             {
                 ApplyOrientation(bitmap, image.Metadata.Orientation);
+                // The rotation is baked into the pixels, so the orientation tag is dropped.
+                RemoveProperty(bitmap, 0x0112);
             }
 
             return bitmap;
+        }
+
+        private static void RemoveProperty(Bitmap bitmap, int id)
+        {
+            if (Array.IndexOf(bitmap.PropertyIdList, id) < 0) return;
+            bitmap.RemovePropertyItem(id);
         }
 
         /// <summary>
