@@ -143,7 +143,7 @@ namespace Evvevia
             }
             if (HeifDecoder.IsHeif(data))
             {
-                return HeifBitmap.Load(fileName);
+                return HeifBitmap.Load(fileName, applyOrientation);
             }
             // Only data with a signature of its formats goes to System.Drawing: libgdiplus (Mono)
             // misreads some data that is no image at all.

@@ -96,6 +96,7 @@ namespace Evvevia.Tests.App
 		[InlineData("App", "turned.jpg", 10, 20)]
 		[InlineData("WebP", "exif.webp", 15, 20)]
 		[InlineData("Avif", "exif.avif", 8, 16)]
+		[InlineData("Heif", "exif.heic", 20, 24)]
 		public void TurnedPhoto_IsWrittenAndThumbnailedUpright(string fixtures, string name, int width, int height)
 		{
 			string photo = Path.Combine(folder, name);
