@@ -669,7 +669,7 @@ namespace Evvevia
             lvwDetails.Columns[1].Text = OperationResultResString;
             foreach (OperationResult opResult in arrResults)
             {
-                if (opResult.IsSuccessful == true && !opResult.IsSkipped)
+                if (opResult.IsSuccessful && !opResult.IsSkipped)
                 {
 
                     // The keys "success", "error" and "warning" must match the names set on
@@ -681,7 +681,7 @@ namespace Evvevia
                     
 
                 }
-                else if (opResult.IsSkipped == true)
+                else if (opResult.IsSkipped)
                 {
 
                     ListViewItem lvi = new ListViewItem(opResult.OriginalFileName, imageList1.Images.IndexOfKey("warning"));

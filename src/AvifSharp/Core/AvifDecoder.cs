@@ -245,7 +245,7 @@ namespace AvifSharp.Core
             {
                 // Only base-layer OBUs are considered, so the header of an enhancement layer is
                 // never taken for the picture's frame.
-                if (ObuReader.AppliesToBaseLayer(obu) == false)
+                if (!ObuReader.AppliesToBaseLayer(obu))
                 {
                     continue;
                 }

@@ -193,7 +193,7 @@ namespace Evvevia.View_controls
 			// Side resize hides the swap option. Aspect ratio can only be edited, and is forced
 			// on, while side resize is enabled.
 			chkReverseWidthandHeight.Visible = !bEnable;
-			chkMaintainAspectRatio.Enabled = bEnable ? true : false;
+			chkMaintainAspectRatio.Enabled = bEnable;
 			if (bEnable)
 			{
 				chkMaintainAspectRatio.Checked = true;
@@ -260,7 +260,7 @@ namespace Evvevia.View_controls
 		{
 			// Example: nSize 800 and dRatio 0.5 give 1600 when dividing and 400 when multiplying.
 			// Dividing by a zero ratio gives infinity, which the clamp turns into Int32.MaxValue.
-			double dNewSize = bUseDivide ? (double)((double)nSize / dRatio) : (double)((double)nSize * dRatio);
+			double dNewSize = bUseDivide ? nSize / dRatio : nSize * dRatio;
 			// The clamp keeps the result within int range so it can be cast to int.
 			if (dNewSize > Int32.MaxValue)
 			{
