@@ -140,7 +140,6 @@ namespace AvifSharp.Core
                 Width = image.Width,
                 Height = image.Height,
                 BitDepth = 8,
-                Lossless = quantizerIndex == 0,
                 BaseQIndex = quantizerIndex,
                 Subsampled = quantizerIndex != 0
             };
@@ -504,7 +503,6 @@ namespace AvifSharp.Core
                 Width = colourSettings.Width,
                 Height = colourSettings.Height,
                 BitDepth = colourSettings.BitDepth,
-                Lossless = colourSettings.Lossless,
                 BaseQIndex = colourSettings.BaseQIndex,
                 Subsampled = !alpha && colourSettings.Subsampled,
                 Monochrome = alpha

@@ -115,13 +115,10 @@ namespace AvifSharp.Core.Writing {
 			WriteQuantizationParams(writer, settings);
 			writer.WriteBool(false);  // segmentation_enabled
 
-			// Only a non-zero base index leads to delta_q_present, so the lossless setting with
-			// index 0 never writes it.
+			// Only a non-zero base index leads to delta_q_present and the loop filter and CDEF
+			// parameters: with index 0 and every delta 0 the frame is coded lossless.
 			if(settings.BaseQIndex > 0) {
 				writer.WriteBool(false); // delta_q_present
-			}
-			// The frame is coded lossless exactly when the base index is 0, since every delta is 0.
-			if(settings.BaseQIndex > 0) {
 				uint level = (uint)settings.LoopFilterLevel;
 				writer.WriteLiteral(level, 6); // loop_filter_level[0]
 				writer.WriteLiteral(level, 6); // loop_filter_level[1]
@@ -265,7 +262,6 @@ namespace AvifSharp.Core.Writing {
 			public int BitDepth = 8;
 			public bool Subsampled;
 			public bool Monochrome = false;
-			public bool Lossless = true;
 			public int BaseQIndex = 0;
 			public int LoopFilterLevel = 0;
 			public int CdefYPrimary = 0;
