@@ -161,9 +161,14 @@ namespace HeifSharp.Core
             Bitmap bitmap = ToBitmap(image);
             AttachMetadata(bitmap, image.Metadata);
 
-            // The Exif orientation is applied to the pixels, and the tag written by AttachMetadata
-            // is cleared.
-            if (applyOrientation)
+            // An orientation declared by the container takes precedence: the decoder has already
+            // turned the pixels, so only the tag written by AttachMetadata is cleared. The Exif
+            // orientation is applied to the pixels only when the container declares none.
+            if (image.Info != null && (image.Info.Rotation != 0 || image.Info.MirrorAxis >= 0))
+            {
+                ClearOrientationTag(bitmap);
+            }
+            else if (applyOrientation)
             {
                 ApplyOrientation(bitmap, image.Metadata == null ? 1 : image.Metadata.Orientation);
             }

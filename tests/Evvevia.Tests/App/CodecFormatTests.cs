@@ -89,7 +89,7 @@ namespace Evvevia.Tests.App
 		}
 
 		/// <summary>
-		/// Photos stored turned (EXIF orientation 6, AVIF irot) come out and show in the progress
+		/// Photos stored turned (EXIF orientation 6, AVIF or HEIF irot) come out and show in the progress
 		/// dialog as they are shown: upright.
 		/// </summary>
 		[Theory]
@@ -97,6 +97,7 @@ namespace Evvevia.Tests.App
 		[InlineData("WebP", "exif.webp", 15, 20)]
 		[InlineData("Avif", "exif.avif", 8, 16)]
 		[InlineData("Heif", "exif.heic", 20, 24)]
+		[InlineData("Heif", "turned.heic", 20, 24)]
 		public void TurnedPhoto_IsWrittenAndThumbnailedUpright(string fixtures, string name, int width, int height)
 		{
 			string photo = Path.Combine(folder, name);
