@@ -266,6 +266,34 @@ namespace Evvevia.Tests.Avif
 		}
 
 		[Fact]
+		public void FrameHeader_ReadsARemovalTimeOnlyForOperatingPointsHoldingTheBaseLayer()
+		{
+			// Operating point 0 holds layer 0 of both kinds; point 1 holds temporal layer 1 only,
+			// so a base-layer frame carries no removal time for it.
+			var sequence = new SequenceHeader
+			{
+				DecoderModelInfoPresent = true, EqualPictureInterval = true, OperatingPointsCount = 2,
+				BufferRemovalTimeLength = 10, MaxFrameWidth = 64, MaxFrameHeight = 64
+			};
+			sequence.OperatingPointIdc[0] = 0x101;
+			sequence.OperatingPointIdc[1] = 0x102;
+			sequence.DecoderModelPresentForOp[0] = sequence.DecoderModelPresentForOp[1] = true;
+			var writer = new AvifSharp.Core.Writing.Av1BitWriter();
+			writer.WriteLiteral(0b0_00_1_0_0_1, 7); // not re-shown, key, shown, cdf update, no override, removal times
+			writer.WriteLiteral(5, 10); // the removal time of point 0
+			writer.WriteBool(true); // render size differs
+			writer.WriteLiteral(47, 16);
+			writer.WriteLiteral(31, 16);
+			writer.WriteLiteral(0, 78); // the rest of the header, to a whole byte
+			byte[] bits = writer.ToArray();
+
+			FrameHeader header = FrameHeader.Parse(new Av1BitReader(bits, 0, bits.Length), sequence);
+
+			Assert.Equal(48, header.RenderWidth);
+			Assert.Equal(32, header.RenderHeight);
+		}
+
+		[Fact]
 		public void Decode_RejectsWhatItCannotDecode()
 		{
 			Assert.Throws<HeifFormatException>(() => AvifDecoder.Decode(Bytes("q420.png")));

@@ -24,6 +24,10 @@ namespace Evvevia.Tests.Helpers
 
 			// A token the photo does not carry (the lens model) is left out.
 			Assert.Equal("img1_Canon_20240501_Off-Speedlite_7_", name);
+
+			// Without a format the date still makes a plain file name.
+			Assert.Equal("img1 2024-05-01 09-30", FilenameHelper.ReplaceArgsEx("{FileNameWithoutExtension} {DATETAKEN}",
+				original, 1, 640, 480, 50, 50, 7, photo));
 		}
 	}
 }

@@ -25,6 +25,12 @@ namespace Evvevia.Tests.Helpers
 				Assert.Equal(new[] { "harbour", "boats" }, xmp.Subject);
 				Assert.False(xmp.IsModified);
 			}
+
+			// A Description that declares its own namespaces, as many writers do.
+			var declared = new XmpData();
+			declared.LoadFromString("<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\">"
+				+ "<rdf:Description rdf:about=\"\" xmlns:xmp=\"http://ns.adobe.com/xap/1.0/\" xmp:Rating=\"3\"/></rdf:RDF></x:xmpmeta>");
+			Assert.Equal(new[] { "http://ns.adobe.com/xap/1.0/:Rating" }, declared.GetAllProperties().Keys);
 		}
 
 		[Fact]

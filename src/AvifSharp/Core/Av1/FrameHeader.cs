@@ -194,10 +194,11 @@ namespace AvifSharp.Core.Av1
                     if (!sequence.DecoderModelPresentForOp[op]) continue;
                     int idc = sequence.OperatingPointIdc[op];
                     // An operating point with idc 0 applies to all layers. Otherwise it only
-                    // carries a removal time when its low 8 bits (temporal layers) and bits 8 to
-                    // 11 (spatial layers) are both non-zero. Skipping it keeps the reader in step
-                    // with the bits actually written.
-                    bool spatialOk = idc == 0 || (((idc >> 0) & 0xff) != 0 && (((idc >> 8) & 0x0f) != 0));
+                    // carries a removal time when its mask holds this frame's temporal layer (low
+                    // 8 bits) and spatial layer (bits 8 to 11); only base-layer frames, layer 0 of
+                    // each, are parsed. Skipping it keeps the reader in step with the bits
+                    // actually written.
+                    bool spatialOk = idc == 0 || ((idc & 1) != 0 && ((idc >> 8) & 1) != 0);
                     if (!spatialOk) continue;
                     reader.ReadLiteral(sequence.BufferRemovalTimeLength);
                 }

@@ -66,9 +66,12 @@ namespace AvifSharp.Core.Av1
                 int rowStart = (miRow * (Av1Geometry.MiSize >> subY) + size - 1) / size;
                 int rowEnd = Math.Min(rows,
                   ((miRow + superblockMi) * (Av1Geometry.MiSize >> subY) + size - 1) / size);
-                int columnStart = (miCol * (Av1Geometry.MiSize >> subX) + size - 1) / size;
-                int columnEnd = Math.Min(columns,
-                  ((miCol + superblockMi) * (Av1Geometry.MiSize >> subX) + size - 1) / size);
+                // Units span the upscaled width, so with superres a column position is scaled by
+                // SuperresDenom / 8 (8 without superres).
+                int columnStart = (miCol * (Av1Geometry.MiSize >> subX) * header.SuperresDenom
+                  + size * 8 - 1) / (size * 8);
+                int columnEnd = Math.Min(columns, ((miCol + superblockMi) * (Av1Geometry.MiSize >> subX)
+                  * header.SuperresDenom + size * 8 - 1) / (size * 8));
                 int unitRow;
                 for (unitRow = rowStart; unitRow < rowEnd; unitRow++)
                 {

@@ -398,8 +398,8 @@ namespace Evvevia.Imaging.Format
                 // First get attributes (which are direct properties)
                 foreach (XmlAttribute attr in description.Attributes)
                 {
-                    // Skip namespace declarations
-                    if (!string.IsNullOrEmpty(attr.NamespaceURI))
+                    // Skip namespace declarations, whose namespace is the xmlns one
+                    if (!string.IsNullOrEmpty(attr.NamespaceURI) && attr.NamespaceURI != "http://www.w3.org/2000/xmlns/")
                     {
                         // Skip rdf:about
                         if (attr.LocalName == "about")

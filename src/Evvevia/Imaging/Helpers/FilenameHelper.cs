@@ -157,14 +157,14 @@ namespace Evvevia.Imaging.Helpers
         }
 
         /// <summary>
-        /// An empty format falls back to "g", the culture's general short date and short time. Its
-        /// output can contain separators such as ':' or '/'.
+        /// An empty format falls back to the date and the time to the minute, with no separator such
+        /// as ':' or '/' that a file name cannot hold.
         /// </summary>
         private static string getDateFormat(string inputDateFormat)
         {
             if (String.IsNullOrEmpty(inputDateFormat))
             {
-                inputDateFormat = "g";
+                inputDateFormat = "yyyy-MM-dd HH-mm";
             }
             return inputDateFormat;
         }
