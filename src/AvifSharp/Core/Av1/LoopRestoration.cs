@@ -68,10 +68,11 @@ namespace AvifSharp.Core.Av1
                   ((miRow + superblockMi) * (Av1Geometry.MiSize >> subY) + size - 1) / size);
                 // Units span the upscaled width, so with superres a column position is scaled by
                 // SuperresDenom / 8 (8 without superres).
-                int columnStart = (miCol * (Av1Geometry.MiSize >> subX) * header.SuperresDenom
-                  + size * 8 - 1) / (size * 8);
-                int columnEnd = Math.Min(columns, ((miCol + superblockMi) * (Av1Geometry.MiSize >> subX)
-                  * header.SuperresDenom + size * 8 - 1) / (size * 8));
+                int columnNumerator = (Av1Geometry.MiSize >> subX) * header.SuperresDenom;
+                int columnDenominator = size * 8;
+                int columnStart = (miCol * columnNumerator + columnDenominator - 1) / columnDenominator;
+                int columnEnd = Math.Min(columns,
+                  ((miCol + superblockMi) * columnNumerator + columnDenominator - 1) / columnDenominator);
                 int unitRow;
                 for (unitRow = rowStart; unitRow < rowEnd; unitRow++)
                 {
